@@ -89,7 +89,7 @@ namespace BRIVONOR.Lib.Report {
             
             // get a list of events
 			ReportEvent[] events = mDataSource.GetAllEvents();
-            if (mDataSource.PositionOrigin == Origin.Left) {
+            if (mDataSource.PositionOrigin == ReportPositionOrigin.JobStart) {
                 // Counting assumes events arrive in increasing DistanceFromReelEnd within each
                 // reel; the reversal supplies that order when positions are measured from the
                 // left.
