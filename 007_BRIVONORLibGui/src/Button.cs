@@ -158,7 +158,7 @@ namespace BRIVONOR.Lib.Gui {
 			Size prefSize = mButtonPainter.GetPreferredSize();
 
 			// Add the border size.
-			Rectangle r = GetNonClientArea();
+			Padding r = GetNonClientArea();
 			// The non-client area size adds the border on both sides; for example, a 40x20 image
 			// with a 2 pixel border on every side becomes 44x24.
 			prefSize += r.Size;

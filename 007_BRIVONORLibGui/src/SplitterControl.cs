@@ -103,7 +103,7 @@ namespace BRIVONOR.Lib.Gui
          this.BorderWidth = 0;         // Take entire width
          this.AutoSize = false;        // Will be sized by sizing neighbor blocks
 
-         this.Cursor = Cursors.VSplit;
+         this.Cursor = System.Windows.Forms.Cursors.VSplit;
       }
 
       #endregion
@@ -346,7 +346,7 @@ namespace BRIVONOR.Lib.Gui
          this.BorderWidth = 0;         // Take entire height
          this.AutoSize = false;        // Will be sized by sizing neighbor blocks
 
-         this.Cursor = Cursors.HSplit;
+         this.Cursor = System.Windows.Forms.Cursors.HSplit;
       }
 
       #endregion

@@ -96,9 +96,9 @@ namespace BRIVONOR.Lib.Gui
          this.mControl.AutoSize = false;
          // Buttons are set to GrowAndShrink so that GetPreferredSize reports their content size
          // instead of never dropping below their current size.
-         if (control is Button)
+         if (control is System.Windows.Forms.Button)
          {
-            (control as Button).AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            (control as System.Windows.Forms.Button).AutoSizeMode = AutoSizeMode.GrowAndShrink;
          }
 
          // Set useKeyboard to true by default, in case of the wrapped control is a TextBox

@@ -100,7 +100,7 @@ namespace BRIVONOR.Lib.Gui
       set { mStyle.TabOffset = value; }
     }
 
-    [Category("Appearance"), DefaultValue(TabAlignment.Auto)]
+    [Category("Appearance"), DefaultValue(TabAlignment.Fill)]
     [Description("Influences the positioning of the tab titles above the tab content.")]
     public TabAlignment TabAlignment
     {

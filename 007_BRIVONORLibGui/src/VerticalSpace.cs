@@ -31,6 +31,15 @@ namespace BRIVONOR.Lib.Gui
 		}
 
 		/// <summary>
+		/// Initializes a new instance of the <see cref="VerticalSpace"/> class with a fixed height.
+		/// </summary>
+		/// <param name="minHeight">Minimum height.</param>
+		public VerticalSpace(int minHeight)
+		  : this(minHeight, 0F)
+		{
+		}
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="VerticalSpace"/> class.
 		/// </summary>
 		/// <param name="minHeight">Minimum height.</param>

@@ -4,7 +4,7 @@ namespace BRIVONOR.Lib.Gui.Drawing
 	/// Colour helpers for disabled, paler and grey drawing. Every result keeps the input's RGB or
 	/// alpha, depending on the method.
 	/// </summary>
-	public class ColorHelper
+	public static class ColorHelper
 	{
 		/// <summary>
 		/// Used by the one-argument Dim. Changing it changes every caller that relies on the
@@ -15,13 +15,13 @@ namespace BRIVONOR.Lib.Gui.Drawing
 		/// Scales only alpha, so the colour fades against its background. Example: A=200 with
 		/// factor 0.3 gives 60. Keep factor in 0..1, because the byte cast does not clamp.
 		/// </summary>
-		public static System.Drawing.Color Dim(System.Drawing.Color color, float factor)
+		public static System.Drawing.Color Dim(this System.Drawing.Color color, float factor)
 		{
 			byte alpha = (byte)System.Math.Round((double)((float)color.A * factor));
 			return System.Drawing.Color.FromArgb((int)alpha, (int)color.R, (int)color.G, (int)color.B);
 		}
 
-		public static System.Drawing.Color Dim(System.Drawing.Color color)
+		public static System.Drawing.Color Dim(this System.Drawing.Color color)
 		{
 			byte alpha = (byte)System.Math.Round((double)((float)color.A * DefaultDisabledStateTransparencyFactor));
 			return System.Drawing.Color.FromArgb((int)alpha, (int)color.R, (int)color.G, (int)color.B);
@@ -55,7 +55,7 @@ namespace BRIVONOR.Lib.Gui.Drawing
 			return System.Drawing.Color.FromArgb(color.A, (int)red, (int)green, (int)blue);
 		}
 
-		public static System.Drawing.Color ToGrey(System.Drawing.Color color)
+		public static System.Drawing.Color ToGrey(this System.Drawing.Color color)
 		{
 			// The weights sum to 1.0, so the result never exceeds the brightest input channel and
 			// fits in a byte.

@@ -32,7 +32,7 @@ namespace BRIVONOR.Lib.Gui.Drawing
             path.StartFigure();
             
             // Create rectangle with rounded corners.
-            if ((corners & RectangleCorners.LeftTop) == RectangleCorners.LeftTop)
+            if ((corners & RectangleCorners.TopLeft) == RectangleCorners.TopLeft)
                 path.AddArc(x, y, diameter, diameter, 180.0f, 90.0f);
             else
             {
@@ -43,7 +43,7 @@ namespace BRIVONOR.Lib.Gui.Drawing
             }
 
             path.AddLine(lx, y, rr, y);
-            if ((corners & RectangleCorners.RightTop) == RectangleCorners.RightTop)
+            if ((corners & RectangleCorners.TopRight) == RectangleCorners.TopRight)
                 path.AddArc(rightCorner, y, diameter, diameter, 270.0f, 90.0f);
             else
             {
@@ -52,7 +52,7 @@ namespace BRIVONOR.Lib.Gui.Drawing
             }
 
             path.AddLine(r, ty, r, bb);
-            if ((corners & RectangleCorners.RightBottom) == RectangleCorners.RightBottom)
+            if ((corners & RectangleCorners.BottomRight) == RectangleCorners.BottomRight)
                 path.AddArc(rightCorner, bottomCorner, diameter, diameter, 0.0f, 90.0f);
             else
             {
@@ -61,7 +61,7 @@ namespace BRIVONOR.Lib.Gui.Drawing
             }
 
             path.AddLine(rr, b, lx, b);
-            if ((corners & RectangleCorners.LeftBottom) == RectangleCorners.LeftBottom)
+            if ((corners & RectangleCorners.BottomLeft) == RectangleCorners.BottomLeft)
                 path.AddArc(x, bottomCorner, diameter, diameter, 90.0f, 90.0f);
             else
             {

@@ -316,7 +316,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 					// Shift comes from the owning allocation; without an owner the unshifted
 					// mapping is used.
 					bool shift = (mKeyboardAllocation != null)? (mKeyboardAllocation.KeyModifiers & KeyModifier.Shift) == KeyModifier.Shift : false;
-					mKeyCode = KeyboardLayout.Current.GetVirtualKeyByScanCode(mScanCode, shift);
+					mKeyCode = BRIVONOR.Lib.Win32.Input.KeyboardLayout.Current.GetVirtualKeyByScanCode(mScanCode, shift);
 				}
 			}
 		}

@@ -985,7 +985,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 			KeyboardAllocation.ExecKey execKey = ka as KeyboardAllocation.ExecKey;
 			KeyboardAllocation.CtrlKey ctrlKey = ka as KeyboardAllocation.CtrlKey;
 
-			if (commonKey != null && commonKey.KeyCode != VK.Null)
+			if (commonKey != null && commonKey.KeyCode != VK.NONE)
 			{
 				if (send)
 				{
@@ -1019,7 +1019,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 			}
 
 
-			if (ctrlKey != null && ctrlKey.ControlKey != ControlKey.Null)
+			if (ctrlKey != null && ctrlKey.ControlKey != ControlKey.None)
 			{
 				switch (ctrlKey.ControlKey)
 				{

@@ -73,7 +73,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 		{
 			// Setting DialogResult closes the modal dialog. Anything other than accept counts as
 			// cancel.
-			if ( e.Reason == CloseRequestReason.AcceptAndClose )
+			if ( e.Reason == KeyboardCloseReason.Accepted )
 				DialogResult = DialogResult.OK;
 			else
 				DialogResult = DialogResult.Cancel;
