@@ -346,6 +346,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
         /// Dieser Konstruktor initialisiert eine neue Instanz der <code>PdfGenerator</code> Klasse mit den Standardeinstellungen.
         /// </summary>
         public PdfGenerator() {
+            PdfSharpAdapter.UseLiberationFonts();
             // Every generator starts with default settings, so CreatePdf works without assigning
             // Settings. The Configuration constructor also tries to load the customer logo.
             Settings = new PdfGenerator.Configuration();
@@ -508,17 +509,17 @@ namespace BRIVONOR.Lib.Export.Pdf {
         /// </summary>
         private void InitFonts() {
 
-            // XFont needs XFontStyle, so each System.Drawing style is converted first.
-            XFontStyle printReportFont = ToXFontStyle(mSettings.PrintReportFontDescription.Style);
-            XFontStyle headerFont = ToXFontStyle(mSettings.HeadingFontDescription.Style);
-            XFontStyle jobInfoFont = ToXFontStyle(mSettings.JobInfoFontDescription.Style);
-            XFontStyle operatorFont = ToXFontStyle(mSettings.OperatorFontDescription.Style);
-            XFontStyle tableHeadingFont = ToXFontStyle(mSettings.TableHeadingFontDescription.Style);
-            XFontStyle tableValueFont = ToXFontStyle(mSettings.TableValueFontDescription.Style);
-            XFontStyle tableEventValueFont = ToXFontStyle(mSettings.TableEventValueFontDescription.Style);
-            XFontStyle eventValueFont = ToXFontStyle(mSettings.EventValueFontDescription.Style);
-            XFontStyle pageMarkerFont = ToXFontStyle(mSettings.PageMarkerFontDescription.Style);
-            XFontStyle pageNumberFont = ToXFontStyle(mSettings.PageNumberFontDescription.Style);
+            // XFont needs XFontStyleEx, so each System.Drawing style is converted first.
+            XFontStyleEx printReportFont = ToXFontStyle(mSettings.PrintReportFontDescription.Style);
+            XFontStyleEx headerFont = ToXFontStyle(mSettings.HeadingFontDescription.Style);
+            XFontStyleEx jobInfoFont = ToXFontStyle(mSettings.JobInfoFontDescription.Style);
+            XFontStyleEx operatorFont = ToXFontStyle(mSettings.OperatorFontDescription.Style);
+            XFontStyleEx tableHeadingFont = ToXFontStyle(mSettings.TableHeadingFontDescription.Style);
+            XFontStyleEx tableValueFont = ToXFontStyle(mSettings.TableValueFontDescription.Style);
+            XFontStyleEx tableEventValueFont = ToXFontStyle(mSettings.TableEventValueFontDescription.Style);
+            XFontStyleEx eventValueFont = ToXFontStyle(mSettings.EventValueFontDescription.Style);
+            XFontStyleEx pageMarkerFont = ToXFontStyle(mSettings.PageMarkerFontDescription.Style);
+            XFontStyleEx pageNumberFont = ToXFontStyle(mSettings.PageNumberFontDescription.Style);
 
             // All fonts share Unicode encoding so translated texts outside the standard PDF
             // encodings can be drawn.
@@ -629,9 +630,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
             // Security settings must be in place before Save, which applies them when the file is
             // written.
-            mDocument.SecuritySettings.DocumentSecurityLevel = PdfDocumentSecurityLevel.Encrypted128Bit;
+            mDocument.SecurityHandler.SetEncryption( PdfDefaultEncryption.V2With128Bits );
             mDocument.SecuritySettings.OwnerPassword = "<OWNER_PASSWORD>";
-            mDocument.SecuritySettings.PermitAccessibilityExtractContent = true;
             mDocument.SecuritySettings.PermitAnnotations = true;
             mDocument.SecuritySettings.PermitAssembleDocument = false;
             mDocument.SecuritySettings.PermitExtractContent = true;
@@ -680,7 +680,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             // all items in information to report are aligned top left
             XStringFormat    XFormat = new XStringFormat();
 
-            XFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             XFormat.Alignment    = XStringAlignment.Near;
             XFormat.LineAlignment = XLineAlignment.Near;
 
@@ -698,7 +697,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 double x = mPage.Width / 2 - printersLogoNewSize.Width / 2 - mSettings.RightMargin + mSettings.LeftMargin;
 
                 // draw printersLogo
-                mGrfx.DrawImage( printersLogo, x, mCurrentY, printersLogoNewSize.Width, printersLogoNewSize.Height );
+                mGrfx.DrawImage( PdfSharpAdapter.ToXImage( printersLogo ), x, mCurrentY, printersLogoNewSize.Width, printersLogoNewSize.Height );
                 // Logo pixel sizes are used directly as points, so a 200 × 150 pixel limit gives a
                 // 200 × 150 point area.
                 mCurrentY += printersLogoNewSize.Height;            
@@ -778,7 +777,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
             // word widths with the rect width.
             labelColumnSize.Width += 2.0;
 
-            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.Size];
+            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.LengthMilliMeter];
 
             string jobName = mDataSource.Report.JobName;
             string jobNumber = mDataSource.Report.JobNumber;
@@ -948,7 +947,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 // draw repeatImage
                 mCurrentY += mSettings.OperatorToRepeatImageSpace;
                 // Both limits in ReferenceImageMaxSize are taken as points.
-                mGrfx.DrawImage( repeatImage, x, mCurrentY, repeatImageNewSize.Width, repeatImageNewSize.Height );
+                mGrfx.DrawImage( PdfSharpAdapter.ToXImage( repeatImage ), x, mCurrentY, repeatImageNewSize.Width, repeatImageNewSize.Height );
             }
         }
 
@@ -966,7 +965,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
             XStringFormat    xFormat = new XStringFormat();
 
-            xFormat.FormatFlags = XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Near;
 
@@ -1009,12 +1007,11 @@ namespace BRIVONOR.Lib.Export.Pdf {
             // and the report totals. ItemHeight is the tallest single text.
             OverviewTableLayout layout = new OverviewTableLayout();
 
-            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.Distance];
+            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.LengthMeter];
 
             XSize xSize;
             XStringFormat   xFormat = new XStringFormat();
 
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -1245,7 +1242,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             //Print Empty cell
             XStringFormat xFormat = new XStringFormat();
             
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -1302,17 +1298,15 @@ namespace BRIVONOR.Lib.Export.Pdf {
         /// </summary>
         private void DrawOverviewTableLines( OverviewTableLayout layout, bool quantLabelExists ) {
             XRect layoutRect;
-            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.Distance];
+            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.LengthMeter];
 
             XStringFormat xFormatData = new XStringFormat();
             
-            xFormatData.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormatData.Alignment    = XStringAlignment.Center;
             xFormatData.LineAlignment   = XLineAlignment.Center;
 
             XStringFormat xFormatHeader = new XStringFormat();
 
-            xFormatHeader.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormatHeader.Alignment    = XStringAlignment.Near;
             xFormatHeader.LineAlignment   = XLineAlignment.Center;
 
@@ -1778,7 +1772,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
             XRect layoutRect;
             XStringFormat xFormat = new XStringFormat();
-            xFormat.FormatFlags = XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Near;
 
@@ -1814,7 +1807,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 mCurrentY += xSize.Height + mSettings.HeaderToTableSpace;
             
                 // heading line 1
-                xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
                 xFormat.Alignment    = XStringAlignment.Center;
                 xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -2008,7 +2000,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             XSize xSize;
             XStringFormat xFormat = new XStringFormat();
 
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -2307,7 +2298,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             XRect layoutRect;
             XStringFormat xFormat = new XStringFormat();
             
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -2377,7 +2367,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             XRect layoutRect;
             XStringFormat xFormat = new XStringFormat();
             
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -2471,7 +2460,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
             // size of defect classes
             XStringFormat xFormat = new XStringFormat();
-            xFormat.FormatFlags = XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -2613,7 +2601,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             EventTableLayout layout = GetEventTableLayout();
 
             XStringFormat xFormat = new XStringFormat();
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -2661,11 +2648,10 @@ namespace BRIVONOR.Lib.Export.Pdf {
             EventTableLayout layout = new EventTableLayout();
 
             // get datastructures
-            IUnitConverter distanceConverter = UnitConverters.Instance[UnitType.Distance];
+            IUnitConverter distanceConverter = UnitConverters.Instance[UnitType.LengthMeter];
 
             XStringFormat xFormat = new XStringFormat();
             
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
             
@@ -2821,8 +2807,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
                                     if( reportEvent.Type == ReportEventType.Defect ) {
                                         if( reportEvent.Defect.DefectType == ReportDefectType.Barcode ||
                                             reportEvent.Defect.DefectType == ReportDefectType.PatternBreak ||
-                                            reportEvent.Defect.DefectType == ReportDefectType.RepeatLength ||
-                                            reportEvent.Defect.DefectType == ReportDefectType.SpectralTolerance ) {
+                                            reportEvent.Defect.DefectType == ReportDefectType.RepeatLengthMonitoring ||
+                                            reportEvent.Defect.DefectType == ReportDefectType.Spectral ) {
                                             layout.ValueMultiLineHeight = Math.Max( layout.ValueMultiLineHeight, 3 * xSize.Height );
                                         }
                                     }
@@ -2864,8 +2850,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
                                     if( reportEvent.Defect.DefectType != ReportDefectType.Barcode && 
                                         reportEvent.Defect.DefectType != ReportDefectType.ImageOnly &&
                                         reportEvent.Defect.DefectType != ReportDefectType.PatternBreak &&
-                                        reportEvent.Defect.DefectType != ReportDefectType.RepeatLength && 
-                                        reportEvent.Defect.DefectType != ReportDefectType.SpectralTolerance ) {
+                                        reportEvent.Defect.DefectType != ReportDefectType.RepeatLengthMonitoring && 
+                                        reportEvent.Defect.DefectType != ReportDefectType.Spectral ) {
                                         
                                         valueText = Language.Instance[reportEvent.Defect.DefectType.ToString()];
                                         
@@ -3031,7 +3017,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             XRect layoutRect;
             XStringFormat xFormat = new XStringFormat();
 
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -3122,7 +3107,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
             if( evnt.State == ReportEventState.Inactive )
                 textColorBrush = XBrushes.Gray;
 
-            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.Distance];
+            IUnitConverter unitConverter = UnitConverters.Instance[UnitType.LengthMeter];
 
             double lineHeight;
             // In compact mode, the tall row height is used only for ranges and read/expected
@@ -3132,8 +3117,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 if( evnt.IsMasterDefect || (evnt.Defect != null && evnt.Defect.TotalFlaws > 1) ||
                     (evnt.Type == ReportEventType.Defect && (evnt.Defect.DefectType == ReportDefectType.Barcode ||
                     evnt.Defect.DefectType == ReportDefectType.PatternBreak ||
-                    evnt.Defect.DefectType == ReportDefectType.RepeatLength ||
-                    evnt.Defect.DefectType == ReportDefectType.SpectralTolerance)) ) {
+                    evnt.Defect.DefectType == ReportDefectType.RepeatLengthMonitoring ||
+                    evnt.Defect.DefectType == ReportDefectType.Spectral)) ) {
                     lineHeight = layout.ValueMultiLineHeight;
                 }
                 else {
@@ -3157,7 +3142,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
             double x = mSettings.LeftMargin;
             
             XStringFormat xFormat = new XStringFormat();
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -3166,7 +3150,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 // centre and the end at bottom right.
                 if( evnt.IsMasterDefect ) {
                     XStringFormat xFormat2 = new XStringFormat();
-                    xFormat2.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
 
                     layoutRect = new XRect( x, mCurrentY, layout.DistanceFromJobStartSize.Width, lineHeight );
                     mGrfx.DrawRectangle( mTableEventBorderPen, layoutRect );
@@ -3249,7 +3232,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
                     // Spur
                     XStringFormat xFormat2 = new XStringFormat();
-                    xFormat2.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
 
                     layoutRect = new XRect( x, mCurrentY, layout.RowLabelSize.Width, lineHeight );
                     mGrfx.DrawRectangle( mTableEventBorderPen, layoutRect );
@@ -3331,7 +3313,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
                 // Repeat-length rows have no lane cell; their info cell takes the lane and image
                 // widths instead.
-                if( evnt.Defect.DefectType != ReportDefectType.RepeatLength ) {
+                if( evnt.Defect.DefectType != ReportDefectType.RepeatLengthMonitoring ) {
                     
                     // lane number
                     string laneText = ((ReportEvent)evnt.Defect).LaneNumber.ToString();
@@ -3347,8 +3329,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 string infoText = "";
                 if( evnt.Defect.DefectType == ReportDefectType.Barcode ||
                     evnt.Defect.DefectType == ReportDefectType.PatternBreak ||
-                    evnt.Defect.DefectType == ReportDefectType.RepeatLength ||
-                    evnt.Defect.DefectType == ReportDefectType.SpectralTolerance ) {
+                    evnt.Defect.DefectType == ReportDefectType.RepeatLengthMonitoring ||
+                    evnt.Defect.DefectType == ReportDefectType.Spectral ) {
                     
                     // The placeholders appear whenever Info is empty or has too few parts for its
                     // type.
@@ -3359,7 +3341,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                     // The info cell takes the widths of the columns it replaces, so the row still
                     // ends at the table's right edge. Repeat-length rows have no lane or image
                     // cell and also take those two widths.
-                    if( evnt.Defect.DefectType == ReportDefectType.RepeatLength )
+                    if( evnt.Defect.DefectType == ReportDefectType.RepeatLengthMonitoring )
                         cellWidth = layout.DefectSize.Width + layout.LaneSize.Width + layout.SensitivitySize.Width + layout.DefectImageSize.Width;
                     else
                         cellWidth = layout.DefectSize.Width + layout.SensitivitySize.Width;
@@ -3423,7 +3405,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                                 }
                             }
                         }
-                        else if( evnt.Defect.DefectType == ReportDefectType.SpectralTolerance ) {
+                        else if( evnt.Defect.DefectType == ReportDefectType.Spectral ) {
                             // Spectral Info needs 18 parts: delta E at index 1 and its level at 3,
                             // the current L*, a*, b* at 6, 8 and 10, and the reference L*, a*, b*
                             // at 13, 15 and 17. Any number that fails to parse shows as 0.
@@ -3541,8 +3523,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
                                     expectedValue = expectedDistance.ToString( "f2" ) + " mm";
                                 }
                                 else {
-                                    readDistance = UnitConverters.Instance[UnitType.Size].ToUser( readDistance ) / 1000.0;
-                                    expectedDistance = UnitConverters.Instance[UnitType.Size].ToUser( expectedDistance ) / 1000.0;
+                                    readDistance = UnitConverters.Instance[UnitType.LengthMilliMeter].ToUser( readDistance ) / 1000.0;
+                                    expectedDistance = UnitConverters.Instance[UnitType.LengthMilliMeter].ToUser( expectedDistance ) / 1000.0;
                                     readValue = readDistance.ToString( "f2" ) + " inch = " + infoParts[1];
                                     expectedValue = expectedDistance.ToString( "f2" ) + " inch";
                                 }
@@ -3550,7 +3532,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
                         }
                     }
                     XStringFormat xFormat2 = new XStringFormat();
-                    xFormat2.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
                     xFormat2.Alignment    = XStringAlignment.Center;
                     xFormat2.LineAlignment   = XLineAlignment.Center;
 
@@ -3558,7 +3539,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                     // Pattern-break, spectral and master rows use a fixed 7-point Arial Unicode MS
                     // font so the longer texts fit. A new font object is created for each such
                     // row.
-                    if( evnt.Defect.DefectType == ReportDefectType.PatternBreak || evnt.Defect.DefectType == ReportDefectType.SpectralTolerance || evnt.IsMasterDefect ) {
+                    if( evnt.Defect.DefectType == ReportDefectType.PatternBreak || evnt.Defect.DefectType == ReportDefectType.Spectral || evnt.IsMasterDefect ) {
                         XPdfFontOptions options = new XPdfFontOptions( PdfFontEncoding.Unicode, PdfFontEmbedding.Default );
                         font = new XFont( "Arial Unicode MS", 7.0, ToXFontStyle( System.Drawing.FontStyle.Regular ), options );
                     }
@@ -3570,7 +3551,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                     if( evnt.Defect.DefectType == ReportDefectType.Barcode || evnt.Defect.DefectType == ReportDefectType.PatternBreak ) {
                         readLabel = mEventTableBarcodeReadString + @":";
                     }
-                    else if( evnt.Defect.DefectType == ReportDefectType.SpectralTolerance ) {
+                    else if( evnt.Defect.DefectType == ReportDefectType.Spectral ) {
                         readLabel = mEventTableSpectralReadString + @":  ";
                     }
                     else {
@@ -3578,7 +3559,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                     }
 
                     string expectedLabel;
-                    if( evnt.Defect.DefectType == ReportDefectType.SpectralTolerance )
+                    if( evnt.Defect.DefectType == ReportDefectType.Spectral )
                     {
                         expectedLabel = mEventTableSpectralRefString + @":  ";
                     }
@@ -3656,7 +3637,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                     // info text (duplicate count or delta E) to its right. If the name is wider
                     // than the label part, the info text moves right by the difference and loses
                     // that much width.
-                    if( evnt.IsMasterDefect || evnt.Defect.DefectType == ReportDefectType.SpectralTolerance ) {
+                    if( evnt.IsMasterDefect || evnt.Defect.DefectType == ReportDefectType.Spectral ) {
                         double newX = layoutRectVal.Left;
                         double newWidth = layoutRectVal.Width;
                         double headingWidth = layoutRectRef.Right - layoutRect.X;
@@ -3670,7 +3651,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                         xFormat2.Alignment = XStringAlignment.Far;
                         DrawString( mGrfx, cellText, font, textColorBrush, layoutRect2, xFormat2 );
                         
-                        if( evnt.Defect.DefectType != ReportDefectType.SpectralTolerance ) {
+                        if( evnt.Defect.DefectType != ReportDefectType.Spectral ) {
                             infoText = "(" + Language.Instance["No. of defects:"] + " " + evnt.Defect.DuplicateCount + ")";
                         }
 
@@ -3728,7 +3709,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
                         }
                         
                         XStringFormat xFormat2 = new XStringFormat();
-                        xFormat2.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
                         xFormat2.Alignment    = XStringAlignment.Center;
                         xFormat2.LineAlignment   = XLineAlignment.Near;
                         DrawString( mGrfx, infoText, mEventValueFont, textColorBrush, layoutRect, xFormat2 );
@@ -3778,7 +3758,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
                         }
                         else {
                             XStringFormat xFormat2 = new XStringFormat();
-                            xFormat2.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
                             xFormat2.Alignment    = XStringAlignment.Center;
                             xFormat2.LineAlignment   = XLineAlignment.Near;
 
@@ -3809,7 +3788,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 }
 
                 // DefectImage
-                if( evnt.Defect.DefectType != ReportDefectType.RepeatLength ) {
+                if( evnt.Defect.DefectType != ReportDefectType.RepeatLengthMonitoring ) {
                     layoutRect = new XRect( x, mCurrentY, layout.DefectImageSize.Width, lineHeight );
                     mGrfx.DrawRectangle( mTableEventBorderPen, layoutRect );
 
@@ -3817,7 +3796,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                         Bitmap defectImage = mDataSource.GetDefectImage( evnt.Defect );
                         
                         if( defectImage != null ) {
-                            XImage xImage = XImage.FromGdiPlusImage( defectImage );
+                            XImage xImage = PdfSharpAdapter.ToXImage( defectImage );
                             double imageWidth = xImage.PointWidth;
                             double imageHeight = xImage.PointHeight;
                             // The image keeps its aspect ratio. Its width is clamped to the
@@ -3942,7 +3921,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
                         Bitmap eventImage = mDataSource.GetEventImage( evnt );
 
                         if( eventImage != null ) {
-                            XImage xImage = XImage.FromGdiPlusImage( eventImage );
+                            XImage xImage = PdfSharpAdapter.ToXImage( eventImage );
                             double imageWidth = xImage.PointWidth;
                             double imageHeight = xImage.PointHeight;
                             double scale = imageWidth / imageHeight;
@@ -3995,21 +3974,21 @@ namespace BRIVONOR.Lib.Export.Pdf {
         /// <summary>
         /// Mit dieser Methode werden die Aufzählungstypen der Schriftfonts initialisiert.
         /// </summary>
-        private XFontStyle ToXFontStyle(System.Drawing.FontStyle style) {
+        private XFontStyleEx ToXFontStyle(System.Drawing.FontStyle style) {
             // The four style flags are copied one by one; any other bits are dropped.
-            XFontStyle result = XFontStyle.Regular;
+            XFontStyleEx result = XFontStyleEx.Regular;
 
             if( ( style & System.Drawing.FontStyle.Bold ) != 0 )
-                result = result | XFontStyle.Bold;
+                result = result | XFontStyleEx.Bold;
             
             if( ( style & System.Drawing.FontStyle.Italic ) != 0 )
-                result = result | XFontStyle.Italic;
+                result = result | XFontStyleEx.Italic;
 
             if( ( style & System.Drawing.FontStyle.Strikeout ) != 0 )
-                result = result | XFontStyle.Strikeout;
+                result = result | XFontStyleEx.Strikeout;
             
             if( ( style & System.Drawing.FontStyle.Underline ) != 0 )
-                result = result | XFontStyle.Underline;
+                result = result | XFontStyleEx.Underline;
 
             return result;
         }
@@ -4062,7 +4041,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
         /// </summary>
         private void DrawPageMarker(string text) {
             XStringFormat xFormat = new XStringFormat();
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -4081,7 +4059,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
         /// </summary>
         private void DrawPageNumber(int current, int max) {
             XStringFormat xFormat = new XStringFormat();
-            xFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             xFormat.Alignment    = XStringAlignment.Center;
             xFormat.LineAlignment   = XLineAlignment.Center;
 
@@ -4132,7 +4109,6 @@ namespace BRIVONOR.Lib.Export.Pdf {
 
             // This sets MeasureTrailingSpaces on the caller's own format object, so the flag stays
             // set after the call. With it on, a measured "word " includes the width of its space.
-            stringFormat.FormatFlags |= XStringFormatFlags.MeasureTrailingSpaces;
             foreach( string headingLine in headingRows ) {
                 string[] headings   = headingLine.Split( new string[] { " " }, StringSplitOptions.None );
 
@@ -4302,7 +4278,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
                 // null; the job page then keeps the logo's space empty. This runs for every new
                 // Configuration, including the one PdfGenerator creates.
                 try {
-                    mPrintersLogo = new Bitmap(BRIVONORPath.Images + @"\ReportCustomerLogo.bmp");
+                    // Read through a stream, which takes the backslash path on every host.
+                    mPrintersLogo = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(BRIVONORPath.Images + @"\ReportCustomerLogo.bmp")));
                 }
                 catch(Exception) {
                     string errorMsg = Language.Instance["Loading customer logo failed."];

@@ -28,6 +28,10 @@ namespace BRIVONOR.Lib.Report
 		/// </summary>
 		Large		= 4,
 
+		Undefined	= 8,
+
+		Inside		= 16,
+
 		/// <summary>
 		/// Unknown, not specified
 		/// </summary>

@@ -47,6 +47,8 @@ namespace BRIVONOR.Lib.Report
         /// Streak/Hazing/Barcode...
         /// </summary>
         Spectral                = 0x0100,
+		PatternBreak			= 0x0200,
+		ImageOnly				= 0x0400,
 		/// <summary>
 		/// Unknown, not specified
 		/// </summary>

@@ -46,9 +46,8 @@ namespace BRIVONOR.Lib.Report
         }
 
         /// <summary>
-        /// This returns the opposite of what any single child reports. It is false as soon as one
-        /// child filters defective ranges, and true when none does, including for an empty list.
-        /// Callers must read the result with that inversion in mind.
+        /// True as soon as one child filters defective ranges, and false when none does, including
+        /// for an empty list.
         /// </summary>
         public override bool FilterDefectiveRange()
         {
@@ -56,10 +55,10 @@ namespace BRIVONOR.Lib.Report
             foreach (ReportEventFilter filter in Filters)
             {
                 if (filter.FilterDefectiveRange())
-                    return false;
+                    return true;
             }
 
-            return true;
+            return false;
         }
 
 

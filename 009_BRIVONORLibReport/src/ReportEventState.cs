@@ -23,6 +23,8 @@ namespace BRIVONOR.Lib.Report
 		/// <summary>
 		/// Defect event is shown in report but is not relevant to QM report
 		/// </summary>
-		Review		= 4
+		Review		= 4,
+		Set			= 8,
+		NoDefect	= 16
 	}
 }

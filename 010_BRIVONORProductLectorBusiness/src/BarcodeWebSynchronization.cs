@@ -103,7 +103,7 @@ namespace BRIVONOR.Product.Lector.Business
 
             foreach (ReportEvent eventi in mDataSource.GetAllEvents())
             {
-                if (eventi.Type == ReportEventType.BarcodeMarkerEvent)
+                if (eventi.Type == ReportEventType.BarcodeSynchronization)
                 {
                     // Keyed by the event's Info text, so a later marker with the same code
                     // replaces an earlier one. A scan then only finds the last such marker in

@@ -216,9 +216,9 @@ namespace PdfReporter
                     {
                         if (language.ToLower() == argLower.ToLower())
                         {
-                            // The user's spelling is stored as typed, not the matching entry from
-                            // AvailableLanguages. The match is case-insensitive.
-                            Language.Instance.SelectedLanguage = argLower;
+                            // The match is case-insensitive; the matching entry from
+                            // AvailableLanguages is selected, since loading compares exactly.
+                            Language.Instance.SelectedLanguage = language;
                             languageFound = true;
                             break;
                         }
@@ -250,11 +250,13 @@ namespace PdfReporter
                     string value = argLower.Substring("/reel=".Length);
                     try
                     {
-                        // Only FormatException is caught here. An out-of-range number throws
-                        // OverflowException, which escapes ParseArguments.
                         sReelNumber = Int32.Parse(value);
                     }
                     catch (FormatException)
+                    {
+                        return EXIT_CODE_ARGUMENT_ERROR;
+                    }
+                    catch (OverflowException)
                     {
                         return EXIT_CODE_ARGUMENT_ERROR;
                     }
@@ -357,7 +359,7 @@ namespace PdfReporter
                 LectorSettings.Instance.UnitSystem = sMetricUnits ? UnitSystem.Metric : UnitSystem.Imperial;
 
                 // Open the report
-                ReportDataSource reportSource = ReportDataSource.Create(ReportDataSourceType.Qx, LectorSettings.Instance);
+                ReportDataSource reportSource = ReportDataSource.Create(ReportDataSourceType.Xml, LectorSettings.Instance);
                 ReportInfo reportInfo = reportSource.GetReportInfo(sInputPath);
 
                 // Reel 0 means no reel was chosen. For the Shark 4000 product names the loop runs
@@ -396,17 +398,20 @@ namespace PdfReporter
                 // Excluded events are not removed. They are marked NoDefect, and the state filter
                 // set up below then hides them. This marking has to happen before the filter is
                 // assigned so that it takes effect. Ranges may overlap, and marking an event twice
-                // has the same result.
+                // has the same result. A master takes its chained duplicates along, and the set is
+                // rebuilt once, after all are marked, so the chains stay as they were found.
                 if (sExcludeRanges.Count > 0)
                 {
                     ReportEventSet events = reportSource.GetReducedEventSet();
+                    reportSource.SuspendEventNotification();
                     foreach (Range excludeRange in sExcludeRanges)
                     {
                         foreach (ReportEvent reportEvent in events.GetEvents(excludeRange.from, excludeRange.to))
                         {
-                            reportEvent.State = ReportEventState.NoDefect;
+                            reportSource.ActionOnEvent(reportEvent, true, e => e.State = ReportEventState.NoDefect);
                         }
                     }
+                    reportSource.ResumeEventNotification();
                 }
 
                 List<ReportEventFilter> filter = new List<ReportEventFilter>();

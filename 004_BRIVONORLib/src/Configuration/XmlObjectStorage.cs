@@ -58,8 +58,8 @@ namespace BRIVONOR.Lib.Configuration
             doc.Save(filename);
 
             // Grants the world SID full control; the file must already exist, so this has to
-            // follow doc.Save.
-            if (fullAccessToEveryone)
+            // follow doc.Save. Only Windows has file ACLs.
+            if (fullAccessToEveryone && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 FileSecurity fileSecurity = System.IO.File.GetAccessControl(filename);
                 SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);

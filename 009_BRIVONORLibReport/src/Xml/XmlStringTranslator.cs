@@ -91,6 +91,35 @@ namespace BRIVONOR.Lib.Report.Xml
 			sEventTypeTextDict.Add(ReportEventType.ControlActive,							"ControlActive");
 			sEventTypeTextDict.Add(ReportEventType.ControlInactive,							"ControlInactive");
 			sEventTypeTextDict.Add(ReportEventType.Position,								"Position");
+			sEventTypeTextDict.Add(ReportEventType.Comment,	"Comment");
+			sEventTypeTextDict.Add(ReportEventType.Remark,	"Remark");
+			sEventTypeTextDict.Add(ReportEventType.Scratch,	"Scratch");
+			sEventTypeTextDict.Add(ReportEventType.Clipping,	"Clipping");
+			sEventTypeTextDict.Add(ReportEventType.ColorCheck,	"ColorCheck");
+			sEventTypeTextDict.Add(ReportEventType.QuantityOfLabels,	"QuantityOfLabels");
+			sEventTypeTextDict.Add(ReportEventType.DefectDensity,	"DefectDensity");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticTimedMarker,	"AutomaticTimedMarker");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticLengthMarker,	"AutomaticLengthMarker");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticDefectMarker,	"AutomaticDefectMarker");
+			sEventTypeTextDict.Add(ReportEventType.FrontDetectionEnabled,	"FrontDetectionEnabled");
+			sEventTypeTextDict.Add(ReportEventType.FrontDetectionDisabled,	"FrontDetectionDisabled");
+			sEventTypeTextDict.Add(ReportEventType.FrontDetectionPausedAfterStop,	"FrontDetectionPausedAfterStop");
+			sEventTypeTextDict.Add(ReportEventType.FrontDetectionPausedSilent,	"FrontDetectionPausedSilent");
+			sEventTypeTextDict.Add(ReportEventType.FrontDetectionReleasedAfterStop,	"FrontDetectionReleasedAfterStop");
+			sEventTypeTextDict.Add(ReportEventType.FrontDetectionReleasedSilent,	"FrontDetectionReleasedSilent");
+			sEventTypeTextDict.Add(ReportEventType.ControlIntermissionBegin,	"ControlIntermissionBegin");
+			sEventTypeTextDict.Add(ReportEventType.ControlIntermissionEnd,	"ControlIntermissionEnd");
+			sEventTypeTextDict.Add(ReportEventType.ManualStop,	"ManualStop");
+			sEventTypeTextDict.Add(ReportEventType.ManualServerContactStop,	"ManualServerContactStop");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStopOnServerContactError,	"AutomaticStopOnServerContactError");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStopOnFilmSplice,	"AutomaticStopOnFilmSplice");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStopOnRunOut,	"AutomaticStopOnRunOut");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStopOn2DCodeMissingRetriesExceeded,	"AutomaticStopOn2DCodeMissingRetriesExceeded");
+			sEventTypeTextDict.Add(ReportEventType.ManualStart,	"ManualStart");
+			sEventTypeTextDict.Add(ReportEventType.ManualStartAfterServerContactStop,	"ManualStartAfterServerContactStop");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStartOnFilmSpliceEnd,	"AutomaticStartOnFilmSpliceEnd");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStartOnRunOutEnd,	"AutomaticStartOnRunOutEnd");
+			sEventTypeTextDict.Add(ReportEventType.AutomaticStartOn2DCodeAvailable,	"AutomaticStartOn2DCodeAvailable");
 			sEventTypeTextDict.Add(ReportEventType.Unknown,									"Unknown");
 			foreach (KeyValuePair<ReportEventType, string> kvp in sEventTypeTextDict)
 			{
@@ -105,6 +134,8 @@ namespace BRIVONOR.Lib.Report.Xml
 			sEventStateTextDict.Add(ReportEventState.Active,		"Active");
 			sEventStateTextDict.Add(ReportEventState.Inactive,		"Inactive");
 			sEventStateTextDict.Add(ReportEventState.Review,		"Review");
+			sEventStateTextDict.Add(ReportEventState.Set,			"Set");
+			sEventStateTextDict.Add(ReportEventState.NoDefect,		"NoDefect");
 			foreach (KeyValuePair<ReportEventState, string> kvp in sEventStateTextDict)
 			{
 				sEventStateDict.Add(kvp.Value, kvp.Key);
@@ -123,6 +154,8 @@ namespace BRIVONOR.Lib.Report.Xml
 			// name and the XML name differ.
 			sDefectTypeTextDict.Add(ReportDefectType.Spectral,              "AbsoluteColorDeviation");
 			sDefectTypeTextDict.Add(ReportDefectType.RepeatLengthMonitoring, "RepeatLengthMonitoring");
+			sDefectTypeTextDict.Add(ReportDefectType.PatternBreak,			"PatternBreak");
+			sDefectTypeTextDict.Add(ReportDefectType.ImageOnly,				"ImageOnly");
 			sDefectTypeTextDict.Add(ReportDefectType.Unknown,				"Unknown");
 			foreach (KeyValuePair<ReportDefectType, string> kvp in sDefectTypeTextDict)
 			{
@@ -132,6 +165,8 @@ namespace BRIVONOR.Lib.Report.Xml
 			sDefectDimensionTextDict.Add(ReportDefectDimension.Small,		"Small");
 			sDefectDimensionTextDict.Add(ReportDefectDimension.Medium,		"Medium");
 			sDefectDimensionTextDict.Add(ReportDefectDimension.Large,		"Large");
+			sDefectDimensionTextDict.Add(ReportDefectDimension.Undefined,	"Undefined");
+			sDefectDimensionTextDict.Add(ReportDefectDimension.Inside,		"Inside");
 			sDefectDimensionTextDict.Add(ReportDefectDimension.Unknown,		"Unknown");
 			foreach (KeyValuePair<ReportDefectDimension, string> kvp in sDefectDimensionTextDict)
 			{

@@ -351,7 +351,7 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                 {
                     // Only markers and defect sets can serve as a sync base; the nearest one to
                     // the current web position wins, and an exact tie keeps the earlier event.
-                    if (reportEvent.Type == ReportEventType.ManualMarker ||
+                    if (reportEvent.Type == ReportEventType.ManualFlagger ||
                         reportEvent.Type == ReportEventType.AutomaticTimedMarker ||
                         reportEvent.Type == ReportEventType.AutomaticLengthMarker ||
                         reportEvent.Type == ReportEventType.AutomaticDefectMarker ||
@@ -432,7 +432,7 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                     for (int i = syncIndex; i < events.Length; ++i)
                     {
                         if (events[i].Type == 
-                            ReportEventType.PositionEvent)
+                            ReportEventType.Position)
                         {
                             m_FirstPositionEvent = events[i];
                             break;
@@ -760,11 +760,11 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                                 UpdateSignalList(reportEvent, m_onDefect,
                                     ref rewinderOutputList);
                                 break;
-                            case ReportEventType.LaneActivated:
+                            case ReportEventType.LaneOn:
                                 UpdateSignalList(reportEvent, m_onLaneActivated,
                                     ref rewinderOutputList);
                                 break;
-                            case ReportEventType.LaneDeactivated:
+                            case ReportEventType.LaneOff:
                                 UpdateSignalList(reportEvent, m_onLaneDeactivated,
                                     ref rewinderOutputList);
                                 break;
@@ -805,19 +805,19 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                                  UpdateSignalList(reportEvent, m_onControlContinued,
                                     ref rewinderOutputList);
                                 break;
-                            case ReportEventType.ManualMarker: // fall through
+                            case ReportEventType.ManualFlagger: // fall through
                             case ReportEventType.AutomaticTimedMarker: // fall through
                             case ReportEventType.AutomaticLengthMarker: // fall through
                             case ReportEventType.AutomaticDefectMarker:
                                  UpdateSignalList(reportEvent, m_onManualMarker,
                                     ref rewinderOutputList);
                                 break;
-                            case ReportEventType.PositionEvent:
+                            case ReportEventType.Position:
                                 isFirstPositionEvent = true;
                                 break;
                         }
                     }
-                    else if (reportEvent.Type == ReportEventType.PositionEvent)
+                    else if (reportEvent.Type == ReportEventType.Position)
                     {
                         isFirstPositionEvent = true;
                     }

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+
+namespace BRIVONOR.Lib.Basic.Logging
+{
+    public enum LogLevel
+    {
+        Error,
+    }
+
+    /// <summary>
+    /// Hands out one writer per class; every writer writes to the same log.
+    /// </summary>
+    public static class LogSource
+    {
+        /// <summary>
+        /// Where the log lines go; the standard error stream unless a program sets another.
+        /// </summary>
+        public static TextWriter Output = Console.Error;
+
+        public static LogWriter GetWriter(Type source)
+        {
+            return new LogWriter(source.Name);
+        }
+    }
+
+    /// <summary>
+    /// Writes one timestamped line per message, naming its level and the class that wrote it.
+    /// </summary>
+    public class LogWriter
+    {
+        private readonly string mSource;
+
+        internal LogWriter(string source)
+        {
+            mSource = source;
+        }
+
+        public void Write(LogLevel level, string format, params object[] args)
+        {
+            string message = args.Length == 0 ? format : string.Format(format, args);
+            TextWriter output = LogSource.Output;
+            lock (output) {
+                output.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1} [{2}] {3}", DateTime.Now, level, mSource, message);
+                output.Flush();
+            }
+        }
+    }
+}
