@@ -9,6 +9,7 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Schema;
 using System.Reflection;
+using System.Runtime.Serialization;
 
 using BRIVONOR.BootP;
 
@@ -137,7 +138,7 @@ namespace BRIVONOR.DHCPServer
 			{
 				if (mServerThread != null)
 				{
-					PacketTracer.Start();
+					PacketTracer.Stop();
 					mTerminateServerThread = true;
 
 					lock (mServerSockets)
@@ -424,6 +425,11 @@ namespace BRIVONOR.DHCPServer
 						{
 							mServerSockets.Remove(socket);
 						}
+					}
+					catch (Exception e) when (e is IOException || e is SerializationException || e is FormatException || e is ArgumentException)
+					{
+						// A datagram that is no DHCP message is dropped; the server goes on.
+						Log.WriteEntry(string.Format("Dropped a malformed datagram from {0} ({1})", endpoint, e.Message), Log.Severity.Warning);
 					}
 				}
 
