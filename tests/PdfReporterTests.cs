@@ -71,6 +71,14 @@ namespace BRIVONOR.Tests
             Assert.DoesNotContain("??", text);
         }
 
+        [Fact]
+        public void RangeOnlyLeavesDefectsOut()
+        {
+            string text = Convert("/rangeonly");
+            Assert.Contains("Defective Range Begin", text);
+            Assert.DoesNotContain("Splash - Small", text);
+        }
+
         [Theory]
         [InlineData("/bogus")]
         [InlineData("/reel=99999999999")]

@@ -893,9 +893,9 @@ namespace BRIVONOR.Lib.Report
             List<ReportEvent> targetList = new List<ReportEvent>();
 
             List<ReportEvent> openMasters = new List<ReportEvent>();
-            // This is always false here, so defects are never dropped wholesale. Neither removal
-            // property is read in this method.
-            bool removeAll = false;
+            // With RemoveMasterAndSingleDefects only the events that are no defects and the
+            // defective range markers stay in the reduced set.
+            bool removeAll = mRemoveMasterAndSingleDefects;
             ReportEvent lastDefect = null;
             int numEvents = 0;
 

@@ -1012,7 +1012,11 @@ namespace BRIVONOR.Lib.Report.Xml
                             {
                                 writer.WriteElementString("ResultDefectDimensionID", XmlStringTranslator.GetDefectDimensionText(defect.Dimension));
                             }
-                            writer.WriteElementString("TolLevelID", XmlStringTranslator.GetDefectToleranceLevelText(defect.ToleranceLevel));
+                            // A level that was not recorded is left out, as it was read.
+                            if (defect.ToleranceLevel != ReportDefectToleranceLevel.None)
+                            {
+                                writer.WriteElementString("TolLevelID", XmlStringTranslator.GetDefectToleranceLevelText(defect.ToleranceLevel));
+                            }
 
                             if (defect.RunSensitivityInPerc)
                             {
@@ -1108,7 +1112,8 @@ namespace BRIVONOR.Lib.Report.Xml
         public override void Dispose()
         {
             mExit = true;
-            mQueue.Enqueue(new Command(Action.Exit, null));
+            if (mQueue != null)
+                mQueue.Enqueue(new Command(Action.Exit, null));
         }
 
         [SuppressMessage("Design", "CA1062:Validate arguments of public methods")]
@@ -1150,6 +1155,9 @@ namespace BRIVONOR.Lib.Report.Xml
             {
                 DirectoryInfo directory = new DirectoryInfo(location);
                 FileInfo[] reportFiles = directory.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
+                // Reel files of one report must follow each other; not every file system lists
+                // them by name.
+                Array.Sort(reportFiles, (a, b) => string.CompareOrdinal(a.Name, b.Name));
                 Collection<ReportInfo> reportInfos = new Collection<ReportInfo>();
 
                 if (reportFiles.Length > 0)
@@ -1740,11 +1748,19 @@ namespace BRIVONOR.Lib.Report.Xml
             if (!string.IsNullOrEmpty(Report.RepeatImagePath))
             {
                 string imagedirectory = Path.GetDirectoryName(Report.RepeatImagePath);
+                // An image beside the report is copied alone; its folder is the report folder,
+                // whose files would overwrite the report just saved.
                 string destDir = Path.Combine(Path.GetDirectoryName(path), imagedirectory);
                 string sourceDir = Path.Combine(mOpenedReportDirectory, imagedirectory);
+                if (imagedirectory.Length == 0)
+                {
+                    string image = Path.Combine(sourceDir, Report.RepeatImagePath);
+                    if (!sourceDir.Equals(destDir) && File.Exists(image))
+                        File.Copy(image, Path.Combine(destDir, Report.RepeatImagePath), true);
+                }
                 // Every file in the image folder is copied, overwriting existing ones, unless
                 // source and destination resolve to the same path string.
-                if (!sourceDir.Equals(destDir))
+                else if (!sourceDir.Equals(destDir))
                 {
                     DirectoryInfo sourceInfo = new DirectoryInfo(sourceDir);
                     if (sourceInfo.Exists)

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BRIVONOR.Lib.Report;
+using Xunit;
+
+namespace BRIVONOR.Tests
+{
+    public class ReportLibraryTests
+    {
+        static readonly string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Reports");
+
+        /// <summary>A fresh copy of the two-reel job (job001.xml, job002.xml) with its images.</summary>
+        static string CopyReports(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), name);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Directory.CreateDirectory(Path.Combine(folder, "img"));
+            foreach (string file in Directory.GetFiles(Shipped, "*", SearchOption.AllDirectories))
+                File.Copy(file, Path.Combine(folder, file.Substring(Shipped.Length + 1)));
+            return folder;
+        }
+
+        static ReportDataSource Open(string path)
+        {
+            ReportDataSource source = ReportDataSource.Create(ReportDataSourceType.Xml, new TestDataSourceSettings());
+            source.OpenReport(source.GetReportInfo(path), 1, ReportPositionOrigin.JobStart);
+            return source;
+        }
+
+        [Fact]
+        public void FolderListingFollowsTheWatcher()
+        {
+            string folder = CopyReports("report-listing-test");
+            ReportDataSource source = ReportDataSource.Create(ReportDataSourceType.Xml, new TestDataSourceSettings());
+            ReportDataSource.Create(ReportDataSourceType.Xml, new TestDataSourceSettings()).Dispose();
+
+            Collection<ReportInfo> infos = source.GetReportInfos(folder, false);
+            Assert.Single(infos);
+            Assert.Equal(new[] { 1, 2 }, infos[0].Reels.Select(r => r.ReelNumber));
+
+            Collection<ReportInfo> latest = null;
+            AutoResetEvent changed = new AutoResetEvent(false);
+            source.ReportInfosChanged += (sender, e) => { latest = e.ReportInfos; changed.Set(); };
+            File.Copy(Path.Combine(folder, "job002.xml"), Path.Combine(folder, "other001.xml"));
+            Assert.True(changed.WaitOne(10000));
+            Assert.Equal(2, latest.Count);
+            File.Delete(Path.Combine(folder, "other001.xml"));
+            Assert.True(changed.WaitOne(10000));
+            Assert.Single(latest);
+            source.Dispose();
+        }
+
+        [Fact]
+        public void EachFilterKeepsItsEvents()
+        {
+            ReportDataSource source = Open(Path.Combine(Shipped, "job001.xml"));
+            Func<ReportEventFilter, string[]> defects = filter => {
+                source.EventFilter = filter;
+                return source.GetReducedEventSet().Where(e => e.Defect != null).Select(e => e.Defect.DefectType.ToString()).ToArray();
+            };
+            Assert.Equal(new[] { "Splash", "Structure", "Hazing" }, defects(new ReportEventTypeFilter(new List<int> { (int)ReportEventGroupType.Defect }, true)));
+            Assert.Equal(new[] { "Splash" }, defects(new ReportDefectTypeFilter(ReportDefectType.Splash, true)));
+            Assert.Equal(new[] { "Structure", "Hazing" }, defects(new ReportLaneFilter(new List<int> { 2 }, true)));
+            Assert.Empty(defects(new ReportPositionFilter(new System.Drawing.Rectangle(0, 0, 50, 50), true)));
+            Assert.Equal(new[] { "Structure" }, defects(new ReportDefectDimensionFilter(ReportDefectDimension.Large, true)));
+            Assert.Equal(new[] { "Hazing" }, defects(new ReportEventStateFilter(ReportEventState.Inactive, true)));
+            Assert.Equal(new[] { "Hazing" }, defects(new ReportEventCombinedFilter(new List<ReportEventFilter> {
+                new ReportLaneFilter(new List<int> { 2 }, true), new ReportDefectDimensionFilter(ReportDefectDimension.Medium, true) }, true)));
+        }
+
+        [Fact]
+        public void CommittedAndSavedReportsKeepEveryEvent()
+        {
+            string folder = CopyReports("report-commit-test");
+            ReportDataSource source = Open(Path.Combine(folder, "job001.xml"));
+            int events = source.GetAllEvents().Length;
+            ReportEvent structure = source.GetAllEvents().First(e => e.Defect != null && e.Defect.DefectType == ReportDefectType.Structure);
+            structure.State = ReportEventState.Inactive;
+            source.GetAllEvents().First(e => e.Type == ReportEventType.ReelChange).Comment = "new core";
+            // The hazing defect of job001.xml has no tolerance level.
+            source.CommitReport();
+
+            ReportDataSource reread = Open(Path.Combine(folder, "job001.xml"));
+            Assert.Equal(events, reread.GetAllEvents().Length);
+            Assert.Equal(ReportEventState.Inactive, reread.GetAllEvents().First(e => e.Defect != null && e.Defect.DefectType == ReportDefectType.Structure).State);
+            Assert.Equal("new core", reread.GetAllEvents().First(e => e.Type == ReportEventType.ReelChange).Comment);
+
+            string copy = Path.Combine(folder, "copy");
+            Directory.CreateDirectory(copy);
+            reread.SaveReportAsXml(Path.Combine(copy, "saved001.xml"));
+            Assert.Equal(new[] { "repeat.bmp", "saved001.xml" }, Directory.GetFiles(copy).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(events, Open(Path.Combine(copy, "saved001.xml")).GetAllEvents().Length);
+        }
+    }
+
+    public class LanteNixTests
+    {
+        [Fact]
+        public void DoReportPassesPathsAndRangeOnlyToPdfReporter()
+        {
+            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+            string example = Path.Combine(root, "examples", "LanteNix", "bin", "Debug", "net48", "LanteNixExample.exe");
+            string folder = Path.Combine(Path.GetTempPath(), "lantenix test folder");
+            Directory.CreateDirectory(folder);
+            string report = Path.Combine(folder, "report 001.xml");
+            File.Copy(Path.Combine(root, "012_PdfReporter", "sample", "report_001.xml"), report, true);
+            string pdf = Path.Combine(folder, "range only.pdf");
+
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + example + "\" \"" + report + "\" \"" + pdf + "\" /rangeonly");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.EnvironmentVariables.Remove("MONO_IOMAP");
+            using (Process process = Process.Start(start)) {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+            ProcessStartInfo text = new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -");
+            text.UseShellExecute = false;
+            text.RedirectStandardOutput = true;
+            using (Process process = Process.Start(text)) {
+                string content = process.StandardOutput.ReadToEnd();
+                Assert.Contains("Defective Range Begin", content);
+                Assert.DoesNotContain("Splash - Small", content);
+            }
+        }
+    }
+}
