@@ -27,6 +27,45 @@ namespace BRIVONOR.Smt.Server
 		#endregion
 
 		#region public method
+		unsafe public virtual bool	OpenSerialInterface(int com)
+		{
+			CloseSerialInterface();
+			sSerTrans = Module1.SerTransferOpen(com);
+			sOK = sSerTrans != null;
+			return sOK;
+		}
+
+		unsafe public virtual void	CloseSerialInterface()
+		{
+			if (sSerTrans != null)
+			{
+				Module1.SerTransferClose(sSerTrans);
+				sSerTrans = null;
+			}
+			sOK = false;
+		}
+
+		/// <summary>
+		/// Answers null when the interface is closed or nothing came back.
+		/// </summary>
+		unsafe public virtual ushort[] SendCommand(ushort[] cmd)
+		{
+			if (sSerTrans == null)
+				return null;
+			ushort[] answer = new ushort[4096];
+			int count;
+			fixed (ushort* c = cmd)
+			fixed (ushort* a = answer)
+				count = Module1.SerTransferSend(sSerTrans, c, cmd.Length, a, answer.Length);
+			if (count <= 0)
+				return null;
+			Array.Resize(ref answer, count);
+			return answer;
+		}
+
+		unsafe public virtual int	GetProgess()
+		{ return sSerTrans == null ? 0 : Module1.SerTransferProgress(sSerTrans); }
+
 		unsafe public virtual bool	LoadSerialInterfacePar()
 		{return sSerTrans != null && Module1.kt(sSerTrans, 1) == 1; }
 
