@@ -655,17 +655,22 @@ namespace BRIVONOR.ImageProcessing
                 }
                 else
                 {
-                    // The float path adds plane 2 into plane 0 of src in place, so the source
-                    // image's plane 0 is modified by this call.
+                    // (R + B) / 2 is built in dst, so the source planes stay as they are.
+                    ippi.Copy_32f_C1R(
+                        src.FloatPlanes[0],
+                        src.Stride,
+                        dst.FloatPlanes[0],
+                        dst.Stride, dst.Size);
+
                     ippi.Add_32f_C1IR(
                         src.FloatPlanes[2],
                         src.Stride,
-                        src.FloatPlanes[0],
-                        src.Stride, src.Size);
+                        dst.FloatPlanes[0],
+                        dst.Stride, dst.Size);
                     
                     ippi.MulC_32f_C1R(
-                        src.FloatPlanes[0],
-                        src.Stride, 0.5f,
+                        dst.FloatPlanes[0],
+                        dst.Stride, 0.5f,
                         dst.FloatPlanes[0],
                         dst.Stride, dst.Size);
 

@@ -345,7 +345,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 		private void PaintBorders (IntPtr dc, Rectangle outRoi)
 		{
 		    var size = ClientRectangle;
-		    var outBrush = Gdi.CreateSolidBrush(BackColor.ToArgb() & 0xffffff);
+		    var outBrush = Gdi.CreateSolidBrush(ColorTranslator.ToWin32(BackColor));
 			Gdi.SelectObject(dc, outBrush);
 
 			// Draw screen area outside of image
