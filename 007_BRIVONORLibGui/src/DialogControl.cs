@@ -827,11 +827,9 @@ namespace BRIVONOR.Lib.Gui {
 				// With wParam nonzero, only the first rectangle becomes the new client area; the
 				// other two are written back unchanged.
 				NCCALCSIZE_PARAMS ncp = (NCCALCSIZE_PARAMS)Marshal.PtrToStructure(msg.LParam, typeof(NCCALCSIZE_PARAMS));
-				WINDOWPOS wpos = (WINDOWPOS)Marshal.PtrToStructure(ncp.lppos, typeof(WINDOWPOS));
 				Rectangle r1 = ncp.r1.ToRectangle();
 				Rectangle r2 = ncp.r2.ToRectangle();
 				Rectangle r3 = ncp.r3.ToRectangle();
-				Rectangle wpr = new Rectangle(wpos.x, wpos.y, wpos.cx, wpos.cy);
 				GetClientAreaInWindow(ref r1);
 				ncp.r1 = (RECT)r1;
 				ncp.r2 = (RECT)r2;

@@ -1756,7 +1756,8 @@ namespace BRIVONOR.Lib.Gui
                     if (mActiveTabPage != null)
                     {
                         mActiveTabPage = value;
-                        mActiveTabPage.Visible = true;
+                        if (mActiveTabPage != null)
+                            mActiveTabPage.Visible = true;
                         foreach (TabPage tab in mTabs)
                         {
                             if (tab != mActiveTabPage)
@@ -1800,6 +1801,11 @@ namespace BRIVONOR.Lib.Gui
             {
                 ActiveTabPage = e.Item;
             }
+            else
+            {
+                // Only the active page is visible.
+                e.Item.Visible = false;
+            }
 
             InvalidateNonClientArea();
         }
@@ -1813,12 +1819,12 @@ namespace BRIVONOR.Lib.Gui
             if (mActiveTabPage == e.Item)
             {
                 // Runs before the item leaves the list, so mTabs[e.Index] is still the removed
-                // page.
-                if (mTabs.Count >= e.Index)
+                // page: the page after it becomes active, else the one before.
+                if (e.Index + 1 < mTabs.Count)
                 {
-                    ActiveTabPage = mTabs[e.Index];
+                    ActiveTabPage = mTabs[e.Index + 1];
                 }
-                else if (mTabs.Count > 0)
+                else if (e.Index > 0)
                 {
                     ActiveTabPage = mTabs[e.Index - 1];
                 }

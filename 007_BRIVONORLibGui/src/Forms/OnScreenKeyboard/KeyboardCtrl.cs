@@ -1489,7 +1489,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 				mRect = kl.Rect;
 				// The polygon points are moved into mask-local coordinates. For example, with the
 				// key Rect at (40,10), the point (45,12) becomes (5,2).
-				Point[] p = new Point[kl.Poly.Length];
+				Point[] p = new Point[kl.Poly == null ? 0 : kl.Poly.Length];
 				for (Int32 i = 0; i < p.Length; i++)
 				{
 					p[i].X = kl.Poly[i].X - mRect.X;
