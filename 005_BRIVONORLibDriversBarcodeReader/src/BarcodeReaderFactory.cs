@@ -21,6 +21,7 @@ namespace BRIVONOR.Lib.Drivers.BarcodeReader
 			{
 				case BarcodeReaderType.KeyenceBL130Serial:
 					SerialPort serialPort = new SerialPort();
+					BRIVONOR.SerialLine.DataReceivedPump.Start(serialPort);
 					KeyenceBL130SerialConfigurator mKeyenceConfigurator = new KeyenceBL130SerialConfigurator();
 					reader = new KeyenceBL130Serial();
 					readConfigurationThread = new Thread(delegate()

@@ -1200,7 +1200,7 @@ namespace BRIVONOR.Lib.MachineIO
                                                                     (e.ReelPositionAtLastReset - m_GearCountAtStartMeasure);
 
                                         if ((newEncResolution != m_EncoderResolution)
-                                            && (Math.Abs(newEncResolution - m_EncoderResolution) - m_EncoderResolution) / m_EncoderResolution < 0.02)
+                                            && Math.Abs(newEncResolution - m_EncoderResolution) / m_EncoderResolution < 0.02)
                                         {
                                             m_EncoderResolution = newEncResolution;
                                             m_webSync.EncoderResolution = m_EncoderResolution;
@@ -1305,11 +1305,9 @@ namespace BRIVONOR.Lib.MachineIO
                     }
                 }
             }
-            if (outputIndex < 0)
-            {
-                outputIndex = 0;
-            }
-            m_lastWebPositionIndex = outputIndex;
+            // The forward scan goes on after the outputs found behind the web, so none of them
+            // fires again.
+            m_lastWebPositionIndex = outputIndex + 1;
         }
 
         private void UpdateIndexAtSync(double syncPosition)

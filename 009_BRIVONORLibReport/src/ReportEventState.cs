@@ -24,7 +24,10 @@ namespace BRIVONOR.Lib.Report
 		/// Defect event is shown in report but is not relevant to QM report
 		/// </summary>
 		Review		= 4,
-		Set			= 8,
+		/// <summary>
+		/// Event that the rewinder acts on: an active one
+		/// </summary>
+		Set			= Active,
 		NoDefect	= 16
 	}
 }

@@ -134,7 +134,6 @@ namespace BRIVONOR.Lib.Report.Xml
 			sEventStateTextDict.Add(ReportEventState.Active,		"Active");
 			sEventStateTextDict.Add(ReportEventState.Inactive,		"Inactive");
 			sEventStateTextDict.Add(ReportEventState.Review,		"Review");
-			sEventStateTextDict.Add(ReportEventState.Set,			"Set");
 			sEventStateTextDict.Add(ReportEventState.NoDefect,		"NoDefect");
 			foreach (KeyValuePair<ReportEventState, string> kvp in sEventStateTextDict)
 			{

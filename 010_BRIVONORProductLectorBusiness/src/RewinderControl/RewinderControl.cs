@@ -427,8 +427,8 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                 {
                     m_FirstPositionEvent = null;
 
-                    // If no later position event exists, m_FirstPositionEvent stays null and is
-                    // then passed to GetDistance below.
+                    // If no later position event exists, m_FirstPositionEvent stays null and no
+                    // sync on a position is started.
                     for (int i = syncIndex; i < events.Length; ++i)
                     {
                         if (events[i].Type == 
@@ -439,14 +439,17 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                         }
                     }
 
-                    // The scheduler is reconfigured with the current log and LED flags before the
-                    // sync starts on a position.
-                    m_outputScheduler.SetConfiguration(mLogFileName,
-                       m_LogSynchronizationData, m_LEDInDebugMode, false, true);
-                    double position = m_dataSource.GetDistance(m_FirstPositionEvent);
-                    m_outputScheduler.InitiateSyncOnPosition(repeatNumber, position, 
-                        m_SyncStart, m_MinPositionInterval, m_dataSource.Report.RepeatHeight,
-                        marksPerRepeat);
+                    if (m_FirstPositionEvent != null)
+                    {
+                        // The scheduler is reconfigured with the current log and LED flags before
+                        // the sync starts on a position.
+                        m_outputScheduler.SetConfiguration(mLogFileName,
+                           m_LogSynchronizationData, m_LEDInDebugMode, false, true);
+                        double position = m_dataSource.GetDistance(m_FirstPositionEvent);
+                        m_outputScheduler.InitiateSyncOnPosition(repeatNumber, position, 
+                            m_SyncStart, m_MinPositionInterval, m_dataSource.Report.RepeatHeight,
+                            marksPerRepeat);
+                    }
                 }
 
                 // Apply the configured encoder resolution.
@@ -932,10 +935,12 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
                                     if (rewinderSignal.OutputSignal.SetOutput)
                                     {
                                         // A set while another set is already open is dropped,
-                                        // because the output is already on.
+                                        // because the output is already on; it is still counted,
+                                        // so its own reset is dropped too.
                                         if (setCounter > 0)
                                         {
                                             keepSignal[slowIndex] = false;
+                                            setCounter++;
                                         }
                                         else if (alternateStart.Position > 0)
                                         {
