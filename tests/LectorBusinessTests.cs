@@ -111,7 +111,7 @@ namespace BRIVONOR.Tests
         {
             // Back from 12 to 10.5 passes no output, so the stop at 10 stays behind the web.
             List<string> outputs = Rewind(Report("backward", "Defect 10"), 11, -1.5, 3);
-            Assert.Single(outputs, o => o == "Stop set 10.0");
+            Assert.Equal(new[] { "Stop set 10.0" }, outputs.Where(o => o.StartsWith("Stop set")));
         }
 
         class Reader : IBarcodeReader
