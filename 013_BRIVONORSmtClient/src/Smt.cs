@@ -30,7 +30,8 @@ namespace BRIVONOR.Smt.Client
         Error,
         Result,
         UserIntervention,
-        Progress
+        Progress,
+        Info
     }
 
     /// <summary>
@@ -40,7 +41,9 @@ namespace BRIVONOR.Smt.Client
     {
         DarkField,
         BrightField,
-        BackLight
+        BackLight,
+        /// <summary>Oblique light: the head's own setting 1, with no LED controller of its own</summary>
+        Oblique
     }
 
     /// <summary>
@@ -49,7 +52,9 @@ namespace BRIVONOR.Smt.Client
     public enum ShadingType
     {
         Black,
-        Shading
+        Shading,
+        /// <summary>The black reference, as the ICM's auto shading names it</summary>
+        BlackAutoShading = Black
     }
 
     /// <summary>

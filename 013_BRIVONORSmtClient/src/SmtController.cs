@@ -223,7 +223,7 @@ namespace BRIVONOR.Smt.Client
             for (int i = 0; i < ips.Length; i++)
             {
                 global::BRIVONOR.DHCPServer.DHCPServer.Configuration.Server server = cfg.Servers[i];
-                List<global::BRIVONOR.DHCPServer.IPAddressRange> ranges = (List<global::BRIVONOR.DHCPServer.IPAddressRange>) server[global::BRIVONOR.DHCPServer.DHCPServer.Cfg.namePhysicalAddressRanges];
+                List<global::BRIVONOR.DHCPServer.IPAddressRange> ranges = (List<global::BRIVONOR.DHCPServer.IPAddressRange>) server[global::BRIVONOR.DHCPServer.DHCPServer.Cfg.IPAddressRanges];
                 ips[i] = ranges[0].Beginning.ToString();
             }
             return ips;
@@ -706,7 +706,7 @@ namespace BRIVONOR.Smt.Client
 
                         // Min and max are taken before the scaling by the desired level, so the
                         // limits below apply to the raw reference values.
-                        Vec.MinMaxIndex(rVec[ii][planescanned], ref min, ref minIndex, ref max, ref maxIndex);
+                        Vec.MinMaxIndex(rVec[ii][planescanned], out min, out minIndex, out max, out maxIndex);
                         if (max > globalMax)
                         {
                             globalMax = max;
@@ -917,7 +917,7 @@ namespace BRIVONOR.Smt.Client
                         }
                         // A new height needs both new grabber image sizes and a new composite
                         // image. The width is unchanged because the line lengths do not change.
-                        img = new BrivonorImage(img.SizeX, tmpGuiParams.ImageHeight, PixelType.UnsignedChar, 3);
+                        img = new BrivonorImage(img.SizeX, tmpGuiParams.ImageHeight, PixelType.Byte, 3);
                         img.Title = operation;
                         mFeedback.AddImage(img, -lineLen[0], true);
                     }
@@ -932,7 +932,7 @@ namespace BRIVONOR.Smt.Client
                     if (tmpGuiParams.UseEncoder != mGuiParams.UseEncoder)
                     {
                         mHsi.WriteTag(HsiTag.UseEncoder, tmpGuiParams.UseEncoder);
-                        mHsi.WriteTag(HsiTag.SetAverageMode, mGuiParams.UseEncoder ? 0 : 1);
+                        mHsi.WriteTag(HsiTag.SetAverageMode, tmpGuiParams.UseEncoder ? 0 : 1);
                     }
                     if (tmpGuiParams.BlackCorrection != mGuiParams.BlackCorrection)
                     {
@@ -993,7 +993,7 @@ namespace BRIVONOR.Smt.Client
                 ImgAcq(i).SetImageSize(linelen[i], numlines);
             }
 
-            compimg = new BrivonorImage(lineLenSum, numlines, PixelType.UnsignedChar, 3);
+            compimg = new BrivonorImage(lineLenSum, numlines, PixelType.Byte, 3);
             mFeedback.AddImage(compimg, -linelen[0], false);
 
             Report(string.Format("Aquiring image:  {0} lines\n", numlines));
@@ -2341,7 +2341,7 @@ namespace BRIVONOR.Smt.Client
             // id not found in choices.
             int i = Array.IndexOf(choices, Convert.ToInt32(id));
             if (i < 0 || i >= choices.Length)
-                i = choices.Length - 1;
+                i = choices.Length;
             mLog[mIndex].Append(text[i]);
         }
 
@@ -2646,6 +2646,8 @@ namespace BRIVONOR.Smt.Client
                 }
                 foreach (IlluminationType ilt in Enum.GetValues(typeof(IlluminationType)))
                 {
+                    // Oblique light has no working setting and reference set of its own.
+                    if (!mReferenceSetDict.ContainsKey(ilt)) continue;
                     Report("\n");
                     int set = mSettingDict[ilt];
                     int used = mReferenceSetDict[ilt];

@@ -161,6 +161,8 @@ namespace BRIVONOR.Smt.Client
                     return new HsiTag[] { tag | (HsiTag)(0x343 << 16) };
                 case IlluminationType.BackLight:
                     return new HsiTag[] { tag | (HsiTag)(0x344 << 16) };
+                case IlluminationType.Oblique:
+                    return new HsiTag[0];
                 default:
                     throw new Exception("Invalid illumination type");
             }

@@ -57,22 +57,22 @@ namespace BRIVONOR.Smt.Client
 
             for (int i = 0; i < mInfo.IcmName.Length; i++)
             {
-                mDataGridView[i, 0].Value = tags[i, HsiTag.GrabberStartFrame];
-                mDataGridView[i, 1].Value = tags[i, HsiTag.GrabberEndFrame];
+                mDataGridView[i, 0].Value = tags[i, HsiTag.FirstValidPixel];
+                mDataGridView[i, 1].Value = tags[i, HsiTag.LineLength];
 
                 // first white ref pixel must be a multiple of 8
-                int pixelDivider = tags.Exists(i, HsiTag.LineRate2GrabbingMode) ? 1 : 8;
+                int pixelDivider = tags.Exists(i, HsiTag.HorizontalWrefStart) ? 1 : 8;
                 mDataGridView[i, 2].Value = (pixelDivider * tags[i, HsiTag.FirstWhiteRefPixel]);
 
                 // RGB line distance should be rounded to 3 decimal digits
                 mDataGridView[i, 3].Value = ((1000 * tags.GetRgbLineDistance(i)) + 512) / 1024;
-                mDataGridView[i, 4].Value = (25400000 / tags[i, HsiTag.LinescanRate]);
-                mDataGridView[i, 5].Value = tags[i, HsiTag.SyncConfiguration];
-                mDataGridView[i, 6].Value = tags[i, HsiTag.LedSequenceTableStart, 4];
+                mDataGridView[i, 4].Value = (25400000 / tags[i, HsiTag.PhysResolutionVertical]);
+                mDataGridView[i, 5].Value = tags[i, HsiTag.IntegrationTimeNanosec];
+                mDataGridView[i, 6].Value = tags[i, HsiTag.SyncModeSpeedRange, 4];
 
-                int resolution = (tags[i, HsiTag.EncoderResolution, 0] + (tags[i, HsiTag.EncoderResolution, 1] << 16));
+                int resolution = (tags[i, HsiTag.ExtendedSyncMode, 0] + (tags[i, HsiTag.ExtendedSyncMode, 1] << 16));
                 mDataGridView[i, 7].Value = resolution;
-                mDataGridView[i, 8].Value = tags[i, HsiTag.VirtualLineNumber];
+                mDataGridView[i, 8].Value = tags[i, HsiTag.ScanDirection];
             }
         }
 
@@ -82,23 +82,23 @@ namespace BRIVONOR.Smt.Client
 
             for (int i = 0; i < mInfo.IcmName.Length; i++)
             {
-                tags[i, HsiTag.GrabberStartFrame] = Convert.ToInt32(mDataGridView[i, 0].Value);
-                tags[i, HsiTag.GrabberEndFrame] = Convert.ToInt32(mDataGridView[i, 1].Value) & ~3;
-                int pixelDivider = tags.Exists(i, HsiTag.LineRate2GrabbingMode) ? 1 : 8;
+                tags[i, HsiTag.FirstValidPixel] = Convert.ToInt32(mDataGridView[i, 0].Value);
+                tags[i, HsiTag.LineLength] = Convert.ToInt32(mDataGridView[i, 1].Value) & ~3;
+                int pixelDivider = tags.Exists(i, HsiTag.HorizontalWrefStart) ? 1 : 8;
                 tags[i, HsiTag.FirstWhiteRefPixel] = Convert.ToInt32(mDataGridView[i, 2].Value) / pixelDivider;
 
                 // RGB line distance should be rounded to 3 decimal digits
                 tags.SetRgbLineDistance(i, ((Convert.ToInt32(mDataGridView[i, 3].Value) << 10) + 500) / 1000);
-                tags[i, HsiTag.LinescanRate] = 25400000 / Convert.ToInt32(mDataGridView[i, 4].Value);
-                tags[i, HsiTag.SyncConfiguration] = Convert.ToInt32(mDataGridView[i, 5].Value);
+                tags[i, HsiTag.PhysResolutionVertical] = 25400000 / Convert.ToInt32(mDataGridView[i, 4].Value);
+                tags[i, HsiTag.IntegrationTimeNanosec] = Convert.ToInt32(mDataGridView[i, 5].Value);
                 int ledLevel = Convert.ToInt32(mDataGridView[i, 6].Value);
-                tags[i, HsiTag.LedSequenceTableStart, 3] = ledLevel / 256 + 1;
-                tags[i, HsiTag.LedSequenceTableStart, 4] = ledLevel;
+                tags[i, HsiTag.SyncModeSpeedRange, 3] = ledLevel / 256 + 1;
+                tags[i, HsiTag.SyncModeSpeedRange, 4] = ledLevel;
 
                 int resolution = Convert.ToInt32(mDataGridView[i, 7].Value);
-                tags[i, HsiTag.EncoderResolution, 0] = resolution & 0xFFFF;
-                tags[i, HsiTag.EncoderResolution, 1] = resolution >> 16;
-                tags[i, HsiTag.VirtualLineNumber] = Convert.ToInt32(mDataGridView[i, 8].Value);
+                tags[i, HsiTag.ExtendedSyncMode, 0] = resolution & 0xFFFF;
+                tags[i, HsiTag.ExtendedSyncMode, 1] = resolution >> 16;
+                tags[i, HsiTag.ScanDirection] = Convert.ToInt32(mDataGridView[i, 8].Value);
             }
         }
 

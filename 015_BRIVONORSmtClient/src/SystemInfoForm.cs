@@ -57,26 +57,26 @@ namespace BRIVONOR.Smt.Client
 
                 for (int i = 0; i < info.IcmName.Length; i++)
                 {
-                    mDataGridView[i, 0].Value = (stateTags[i, HsiTag.GrabberSyncFlags] & 16) == 0 ? "Master" : "Slave";
-                    mDataGridView[i, 1].Value = settingTags[i, HsiTag.IcmSerialNumberHigh].ToString() + "-" + settingTags[i, HsiTag.IcmSerialNumberLow].ToString();
-                    mDataGridView[i, 2].Value = settingTags.GetString(i, HsiTag.SwVersionInGrabber);
-                    mDataGridView[i, 3].Value = settingTags.GetString(i, HsiTag.FPGAVersion);
+                    mDataGridView[i, 0].Value = (stateTags[i, HsiTag.ExternalInputs] & 16) == 0 ? "Master" : "Slave";
+                    mDataGridView[i, 1].Value = settingTags[i, HsiTag.SerialNumber1].ToString() + "-" + settingTags[i, HsiTag.SerialNumber2].ToString();
+                    mDataGridView[i, 2].Value = settingTags.GetString(i, HsiTag.FirmwareVersion);
+                    mDataGridView[i, 3].Value = settingTags.GetString(i, HsiTag.FpgaVersion);
                     try
                     {
-                        mDataGridView[i, 4].Value = settingTags.GetString(i, HsiTag.LineVariationFactorsParm);
+                        mDataGridView[i, 4].Value = settingTags.GetString(i, HsiTag.LinearizationTableDescription);
                     }
                     catch
                     {
                         mDataGridView[i, 4].Value = "Not supported";
                     }
                     mDataGridView[i, 5].Value = info.GrabberSerialNumber[i];
-                    mDataGridView[i, 6].Value = (stateTags[i, HsiTag.GrabberSyncFlags] & 32) == 0 ? "OK" : "Disabled";
-                    mDataGridView[i, 6].ErrorText = (stateTags[i, HsiTag.GrabberSyncFlags] & 32) == 0 ? "" : "Check ICM wiring";
-                    mDataGridView[i, 7].Value = (stateTags[i, HsiTag.GrabberSyncFlags] & 2) == 0 ? "Active" : "Inactive";
-                    mDataGridView[i, 8].Value = stateTags[i, HsiTag.GrabberFrameCounterState];
+                    mDataGridView[i, 6].Value = (stateTags[i, HsiTag.ExternalInputs] & 32) == 0 ? "OK" : "Disabled";
+                    mDataGridView[i, 6].ErrorText = (stateTags[i, HsiTag.ExternalInputs] & 32) == 0 ? "" : "Check ICM wiring";
+                    mDataGridView[i, 7].Value = (stateTags[i, HsiTag.ExternalInputs] & 2) == 0 ? "Active" : "Inactive";
+                    mDataGridView[i, 8].Value = stateTags[i, HsiTag.FrameCounter];
 
-                    mDataGridView[i, 9].Value = string.Format("{0:f3}", stateTags[i, HsiTag.VirtualLineNumberMsw1] / 1000f);
-                    int speedMode = stateTags[i, HsiTag.GrabberCurrentSpeedMode];
+                    mDataGridView[i, 9].Value = string.Format("{0:f3}", stateTags[i, HsiTag.ActualIntegrationTimeNanosec] / 1000f);
+                    int speedMode = stateTags[i, HsiTag.CurrentSpeedMode];
                     if (speedMode <= 14)
                     {
                         mDataGridView[i, 10].Value = string.Format("1/{0}", 1 << speedMode);
@@ -85,7 +85,7 @@ namespace BRIVONOR.Smt.Client
                     {
                         mDataGridView[i, 10].Value = mDataGridView[i, 11].Value = "Invalid";
                     }
-                    double velocity = Math.Round(1524d / (settingTags[i, HsiTag.LinescanRate] * Hsi.GetActualIntegrationTime(stateTags, i)));
+                    double velocity = Math.Round(1524d / (settingTags[i, HsiTag.PhysResolutionVertical] * Hsi.GetActualIntegrationTime(stateTags, i)));
                     mDataGridView[i, 11].Value = (velocity < 0) ? "Invalid" : velocity.ToString();
 
                     mDataGridView[i, 12].Value = info.PixelClockPresent[i] ? "OK" : "Missing";

@@ -22,22 +22,35 @@ internal class IcmDevice
 
     IcmDevice(int lineLength)
     {
-        Set(0, new ushort[] { Short | 0x212, 3 });                                   // SensorType
+        Set(0, new ushort[] { Var | 0x212, 5, 0x3A53, 0x5254, 0x3449, 0x3930, 0x0036 });  // SensorType "S:TRI4096"
         Set(0, new ushort[] { Var | 0x109, 2, 0x2E31, 0x0030 });                      // FirmwareVersion "1.0"
-        Set(0, new ushort[] { Short | 0x255, 0x0102 });                               // FpgaVersion
+        Set(0, new ushort[] { Var | 0x255, 2, 0x2E31, 0x0032 });                      // FpgaVersion "1.2"
+        Set(0, new ushort[] { Var | 0x398, 2, 0x696C, 0x006E });                      // LinearizationTableDescription "lin"
+        Set(0, new ushort[] { Short | 0x223, 8 });                                    // FirstWhiteRefPixel
+        Set(0, new ushort[] { Short | 0x23a, 0 });                                    // ScanDirection
+        Set(0, new ushort[] { Short | 0x253, 25 });                                   // TimePerPixel
+        Set(0, new ushort[] { Var | 0x29e, 5, 100, 200, 300, 400, 250 });            // SyncModeSpeedRange
+        Set(0, new ushort[] { Var | 0x279, 4, 250, 0, 3, 1 });                        // ExtendedSyncMode
+        Set(0, new ushort[] { Var | 0x267, 6, 200, 200, 200, 200, 200, 200 });       // InitialGains
+        Set(0, new ushort[] { Short | 0x280, 0 });                                    // SelectRefDataBlack
+        Set(0, new ushort[] { Short | 0x281, 0 });                                    // SelectRefDataShading
         Set(0, new ushort[] { Short | 0x262, 0x1234 });                               // SerialNumber1
         Set(0, new ushort[] { Short | 0x263, 0x5678 });                               // SerialNumber2
         Set(0, new ushort[] { Short | LineLength, (ushort)lineLength });
         Set(0, new ushort[] { Short | 0x232, 16 });                                   // FirstValidPixel
         Set(0, new ushort[] { Short | 0x24a, 50000 });                                // IntegrationTimeNanosec
-        Set(0, new ushort[] { Short | 0x1c2, 200 });                                  // DesiredWhiteLevel
+        Set(0, new ushort[] { Long | 0x244, 0xE030, 0x0003 });                        // PhysResolutionVertical 254000
+        Set(0, new ushort[] { Var | 0x1c2, 6, 200, 200, 200, 200, 200, 200 });       // DesiredWhiteLevel
         Set(0, new ushort[] { Short | 0x319, 4096 });                                 // RgbLineDistance
         Set(0, new ushort[] { Short | ActiveSetting, 0 });
-        Set(0, new ushort[] { Var | ActualGains, 3, 0, 0, 0 });
+        Set(0, new ushort[] { Var | ActualGains, 6, 0, 0, 0, 0, 0, 0 });
         // LED controllers 1 to 4: dark field (two), bright field, back light.
         for (int group = 0x341; group <= 0x344; group++) {
             Set(group, new ushort[] { Short | LedCurrent, 100 });
             Set(group, new ushort[] { Bool | LedOnMode });
+            Set(group, new ushort[] { Short | 0x362, 1 });                           // LedStatus: ready
+            Set(group, new ushort[] { Short | 0x363, 3500 });                        // LedTemperature
+            Set(group, new ushort[] { Var | 0x364, 2, 0x2E32, 0x0030 });             // LedVersion "2.0"
         }
         UpdateGains();
     }
@@ -56,16 +69,40 @@ internal class IcmDevice
         return format == Short ? t[1] : format == Long ? t[1] | t[2] << 16 : format == True ? 1 : 0;
     }
 
-    /// <summary>The gains the head needs for its white level with the LEDs it has on: the more
-    /// current, the less gain.</summary>
+    /// <summary>The gains the head needs for its white level with the LEDs it has on, two per
+    /// colour: 200 with 1000 mA of white light, 105 less for each doubling of the light.</summary>
     void UpdateGains()
     {
         double light = LitCurrent();
-        ushort[] gains = new ushort[] { Var | ActualGains, 3, 0, 0, 0 };
+        ushort[] gains = new ushort[] { Var | ActualGains, 6, 0, 0, 0, 0, 0, 0 };
         double[] channel = { 1.0, 0.9, 1.15 };
-        for (int c = 0; c < 3; c++)
-            gains[2 + c] = (ushort)Math.Min(65535, Math.Round(light > 0 ? 400000.0 * channel[c] / light : 65535));
+        for (int c = 0; c < 6; c++)
+            gains[2 + c] = (ushort)Math.Max(0, Math.Min(470, Math.Round(light > 0 ? 200 - 105 * Math.Log(light * channel[c / 2] / 1000, 2) : 470)));
         Set(0, gains);
+    }
+
+    /// <summary>The head runs at 1/64 of its full line rate.</summary>
+    public const ushort SpeedMode = 6;
+
+    static readonly System.Diagnostics.Stopwatch sWeb = System.Diagnostics.Stopwatch.StartNew();
+
+    /// <summary>Format pulses of the print seen since the head started: eight a second.</summary>
+    public static int FrameCounter
+    {
+        get { return (int)(sWeb.ElapsedMilliseconds / 125); }
+    }
+
+    /// <summary>Seconds per line: the integration time at the current speed mode.</summary>
+    public double LinePeriod
+    {
+        get { lock (mLock) return (Get(0, 0x24a) << SpeedMode) * 1e-9; }
+    }
+
+    /// <summary>The white level the head's white control holds (0 to 470), one per gain; the
+    /// first stands for all.</summary>
+    public int WhiteLevel
+    {
+        get { lock (mLock) return mSettings[0x1c2][2]; }
     }
 
     /// <summary>Sum of the currents of the LEDs that are on.</summary>
@@ -97,8 +134,9 @@ internal class IcmDevice
                 case 0x5253:                                        // "RS": read the camera state
                     return Answer(ack, 0x0001);
                 case 0x4D53:                                        // "MS": sensor state and environment
-                    return Answer(ack, 0x4000 | 0x291, 17, 0x4000 | 0x290, (ushort)Get(0, 0x24a),
-                        0x4000 | 0x27b, 0, 0x4000 | 0x336, 45, 0x4000 | 0x337, 38, 0x4000 | 0x335, 2400);
+                    return Answer(ack, 0x4000 | 0x291, (ushort)FrameCounter, 0x4000 | 0x290, (ushort)Get(0, 0x24a), 0x4000 | 0x245, 0,
+                        0x4000 | 0x27b, SpeedMode, 0x4000 | 0x336, 45, 0x4000 | 0x337, 38, 0x4000 | 0x335, 2400,
+                        0x4000 | 0x330, 3300, 0x4000 | 0x331, 1200, 0x4000 | 0x332, 5000, 0x4000 | 0x333, 12000, 0x4000 | 0x334, 15000);
                 default:                                            // everything else is done at once
                     return Answer(ack);
             }

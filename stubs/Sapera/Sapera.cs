@@ -1,7 +1,7 @@
 // Stand-in for Teledyne DALSA Sapera (the frame grabber board X64-CL_Express_1 and its native
 // classes as the mixed C++/CLI server calls them through Module1; see the README). The board
-// grabs from the ICM camera head stand-in: a frame of the set size whose brightness follows the
-// currents of the LEDs that are on, with the fall-off of a real line light towards the edges.
+// grabs from the ICM camera head stand-in: a frame of the set size at the white level of the head
+// while LEDs are on, dark while none is, with the fall-off of a line light towards the edges.
 using System;
 using System.Runtime.InteropServices;
 
@@ -26,6 +26,7 @@ internal unsafe struct SapTransfer
     public SapAcquisition* Acquisition;
     public SapBuffer* Buffer;
     public int FramesGrabbed;
+    public long Ready;
 }
 
 internal static unsafe partial class Module1
@@ -136,12 +137,14 @@ internal static unsafe partial class Module1
     public static void SapTransferSnap(SapTransfer* transfer)
     {
         SapBuffer* buffer = transfer->Buffer;
-        double light = IcmDevice.Current.LitCurrent();
-        double[] channel = { 0.8, 0.9, 1.0 };               // blue, green, red
+        // With light, the head's white control holds its white level (470 is 128 here), shaded
+        // towards the edges; without, the dark level is 2.
+        double white = IcmDevice.Current.LitCurrent() > 0 ? IcmDevice.Current.WhiteLevel * 128.0 / 470 : 0;
+        double[] channel = { 0.95, 0.97, 1.0 };             // blue, green, red
         for (int x = 0; x < buffer->Width; x++) {
             double edge = 0.8 + 0.2 * Math.Sin(Math.PI * (x + 0.5) / buffer->Width);
             for (int c = 0; c < 3; c++) {
-                byte value = (byte)Math.Min(255.0, Math.Round(light * 0.6 * channel[c] * edge));
+                byte value = (byte)Math.Min(255.0, Math.Round(2 + white * channel[c] * edge));
                 for (int y = 0; y < buffer->Height; y++)
                     buffer->Data[4 * (y * buffer->Width + x) + c] = value;
             }
@@ -149,11 +152,18 @@ internal static unsafe partial class Module1
                 buffer->Data[4 * (y * buffer->Width + x) + 3] = 255;
         }
         transfer->FramesGrabbed++;
+        transfer->Ready = DateTime.UtcNow.AddSeconds(buffer->Height * IcmDevice.Current.LinePeriod).Ticks;
     }
 
     /// <summary>Waits up to timeout ms for the snapped frame; false when none came.</summary>
     public static bool SapTransferWait(SapTransfer* transfer, int timeout)
     {
+        // The frame is there once its lines have come at the head's line rate.
+        long wait = (transfer->Ready - DateTime.UtcNow.Ticks) / TimeSpan.TicksPerMillisecond;
+        if (wait > timeout)
+            return false;
+        if (wait > 0)
+            System.Threading.Thread.Sleep((int)wait);
         return transfer->FramesGrabbed > 0;
     }
 }

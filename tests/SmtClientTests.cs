@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using BRIVONOR.ImageProcessing;
+using BRIVONOR.Smt.Client;
+using Xunit;
+
+namespace BRIVONOR.Tests
+{
+    public class SmtClientTests
+    {
+        const ushort Short = 2 << 13, Var = 4 << 13, Cont = 5 << 13;
+
+        [Fact]
+        public void TagStreamReadsGroupedTagsAndBuildsCommands()
+        {
+            // Header, LineLength 2048, bright field LED group with its current 250, six gains, checksum.
+            TagStream tags = new TagStream(new ushort[][] { new ushort[] {
+                0x706B, 0, 0, 0, 0, Short | 0x233, 2048, Cont | 0x343, 2, Short | 0x345, 250,
+                Var | 0x1c0, 6, 201, 202, 203, 204, 205, 206, 0 } });
+            HsiTag brightFieldCurrent = TagStream.LedTags(IlluminationType.BrightField, HsiTag.LedCurrent)[0];
+
+            Assert.Equal(2048, tags[0, HsiTag.LineLength]);
+            Assert.Equal(250, tags[0, brightFieldCurrent]);
+            Assert.Equal(new[] { 201, 202, 203, 204, 205, 206 }, tags.GetVarData(0, HsiTag.ActualGains));
+            Assert.False(tags.Exists(0, HsiTag.LedCurrent));
+
+            // Only the changed tag goes into the command, after the six header words.
+            tags[0, HsiTag.LineLength] = 1024;
+            Assert.Equal(new ushort[] { 0x4D4B, 0, 0, 0, 0, 0x4B32, Short | 0x233, 1024, 0 }, tags.BuildCommand(true, true)[0]);
+            Assert.Equal(new ushort[] { 0x4D4B, 0, 0, 0, 0, 0x4B32, 0 }, tags.BuildCommand(true, false)[0]);
+            // A grouped tag gets its group prefix.
+            Assert.Equal(new ushort[] { 0x4D4B, 0, 0, 0, 0, 0x4B32, Cont | 0x343, 2, Short | 0x345, 300, 0 },
+                TagStream.BuildCommand(brightFieldCurrent, 1, 300));
+        }
+
+        class Window : ISmtFeedback
+        {
+            public readonly StringBuilder Log = new StringBuilder();
+            public GuiParams Params = new GuiParams();
+            public GuiParams GetGuiParams() { return Params; }
+            public void EnableAbort(bool enable) { }
+            public void Report(string msg, MessageType type) { Log.Append(msg); }
+            public void UserIntervention(string msg) { }
+            public void SettingDialog(SystemInfo info) { }
+            public bool UpdateSystemInfo(SystemInfo info, bool init) { return false; }
+            public void AddImage(BrivonorImage img, int moduloWidth, bool clear) { }
+            public void UpdateImage() { }
+            public void AddVectors(BrivonorVector[] vectors) { }
+            public void JobFinished(bool success) { Log.Append(success ? "finished" : "failed"); }
+        }
+
+        static Process StartServer(string address)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "BRIVONOR.Smt.Server.exe " + address + " 8085");
+            start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            Process server = Process.Start(start);
+            server.StandardOutput.ReadLine();
+            return server;
+        }
+
+        [Fact]
+        public void WhiteBalanceRaisesTheLedCurrentsUntilTheGainsReachTheTarget()
+        {
+            Process server = StartServer("127.0.0.3");
+            try
+            {
+                Window window = new Window();
+                window.Params.ServerIPs = new[] { "127.0.0.1", "127.0.0.3" };
+                window.Params.SelectedServers = new[] { 1 };
+                window.Params.IlluminationType = IlluminationType.DarkField;
+                window.Params.DesiredLevel = 80;
+                SmtController controller = new SmtController(window, 2, Path.Combine(Path.GetTempPath(), "smt-test-hsi.log"));
+                controller.Jobs.Add(JobType.WhiteBalance);
+                controller.DoJobs(false);
+
+                string log = window.Log.ToString();
+                // Two dark field groups of 300 mA give gains of about 275: the current rises by
+                // 2^(75/105) to 493 mA, where the gains average 200.
+                Assert.Contains("ICM1: 300\n", log);
+                Assert.Contains("ICM1: 493\n", log);
+                Assert.Contains("average=200", log);
+                Assert.Contains("DarkField White Balance successful", log);
+                Assert.EndsWith("finished", log);
+            }
+            finally
+            {
+                server.StandardInput.Close();
+                server.WaitForExit(10000);
+            }
+        }
+
+        [Fact]
+        public void ExampleRunsJobsAgainstTheServer()
+        {
+            Process server = StartServer("127.0.0.2");
+            try
+            {
+                string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+                ProcessStartInfo start = new ProcessStartInfo("mono", "SmtClientExample.exe Snap DownloadSetting SystemInfo");
+                start.WorkingDirectory = Path.Combine(root, "examples", "SmtClient", "bin", "Debug", "net48");
+                start.UseShellExecute = false;
+                start.RedirectStandardOutput = true;
+                string output;
+                using (Process example = Process.Start(start))
+                {
+                    output = example.StandardOutput.ReadToEnd();
+                    example.WaitForExit();
+                }
+                Assert.Contains("Image 'Image': 2048 x 64", output);
+                Assert.Contains("DownloadSettingsForm: OK", output);
+                Assert.Contains("Setting Download successful", output);
+                Assert.Contains("SystemInfoForm closed by Exit after 5 updates", output);
+                Assert.Contains("Jobs finished: success", output);
+            }
+            finally
+            {
+                server.StandardInput.Close();
+                server.WaitForExit(10000);
+            }
+        }
+    }
+}
