@@ -110,7 +110,7 @@ namespace BRIVONOR.Tests
         public void ConfigurationRoundTripsAndRefusesErrors()
         {
             DHCPServer.DHCPServer.Configuration conf = new DHCPServer.DHCPServer.Configuration();
-            conf.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DHCP-Server-Config.xml"));
+            conf.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_BRIVONORDHCPServer", "DHCP-Server-Config.xml"));
             string saved = Path.Combine(Path.GetTempPath(), "dhcp-saved-config.xml");
             conf.Save(saved);
             DHCPServer.DHCPServer.Configuration again = new DHCPServer.DHCPServer.Configuration();
