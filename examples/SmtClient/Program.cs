@@ -132,7 +132,8 @@ class SmtWindow : Form, ISmtFeedback
 
     public void UpdateImage()
     {
-        OnWindow(mView.Invalidate);
+        // Showing the image again has the view resize it from its new data.
+        OnWindow(() => mView.ShowImage(mView.ImageIndex));
     }
 
     public void AddVectors(BrivonorVector[] vectors)
