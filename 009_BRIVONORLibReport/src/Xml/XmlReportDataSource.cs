@@ -321,8 +321,10 @@ namespace BRIVONOR.Lib.Report.Xml
                             // Move to the Event List's child element
                             reader.Read();
                             // Each Event is cut out with ReadOuterXml and parsed on its own, so
-                            // the whole file is never loaded into a single document.
-                            while (reader.ReadToNextSibling("Event"))
+                            // the whole file is never loaded into a single document. That leaves
+                            // the reader on the next node, which is already the next Event when no
+                            // whitespace lies between them.
+                            while ((reader.NodeType == XmlNodeType.Element && reader.Name == "Event") || reader.ReadToNextSibling("Event"))
                             {
                                 xmlDoc.LoadXml(reader.ReadOuterXml());
                                 ReportEvent evnt = BuildReportEvent(xmlDoc.FirstChild, totalLengthAtStart, rowOrRepeat, reportType);
