@@ -39,7 +39,7 @@ namespace BRIVONOR.Tests
             foreach (string e in new[] { "ReportStart 0", "ManualFlagger 1" }.Concat(events).Concat(new[] { "ReelChange 60" }))
             {
                 string[] parts = e.Split(' ');
-                xml.AppendFormat("<Event><DistFromJobStart>{0}</DistFromJobStart><DistFromRollEnd>{4}</DistFromRollEnd><Time>2024-01-02T10:00:00</Time>" +
+                xml.AppendFormat("<Event><DistFromJobStart>{0}</DistFromJobStart><DistFromRollEnd>{4}</DistFromRollEnd><Time>2024-01-02T10:00:00</Time><RowNumber>{1}</RowNumber>" +
                     "<State>Active</State><Type>{2}</Type>{3}</Event>", parts[1], row, parts[0], parts[0] != "Defect" ? (parts.Length > 2 ? "<Info>" + parts[2] + "</Info>" : "") :
                     "<Flaw><Type>DD</Type><LaneNumber>1</LaneNumber><ResultDefectTypeID>Splash</ResultDefectTypeID><ResultDefectDimensionID>Small</ResultDefectDimensionID>" +
                     "<RunSensitivity>2</RunSensitivity><PositionInRepeat><X>1</X><Y>1</Y></PositionInRepeat><PositionOnWeb><X>" + (row * 200) + "</X></PositionOnWeb><TotalFlawNumber>1</TotalFlawNumber></Flaw>",

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -52,7 +51,8 @@ namespace BRIVONOR.Tests
             public void JobFinished(bool success) { Log.Append(success ? "finished" : "failed"); }
         }
 
-        static Process StartServer(string address)
+        /// <summary>Runs the SMT server on the address, port 8085, while the test runs.</summary>
+        static void WithServer(string address, Action test)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "BRIVONOR.Smt.Server.exe " + address + " 8085");
             start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -61,14 +61,21 @@ namespace BRIVONOR.Tests
             start.RedirectStandardOutput = true;
             Process server = Process.Start(start);
             server.StandardOutput.ReadLine();
-            return server;
+            try
+            {
+                test();
+            }
+            finally
+            {
+                server.StandardInput.Close();
+                server.WaitForExit(10000);
+            }
         }
 
         [Fact]
         public void WhiteBalanceRaisesTheLedCurrentsUntilTheGainsReachTheTarget()
         {
-            Process server = StartServer("127.0.0.3");
-            try
+            WithServer("127.0.0.3", delegate
             {
                 Window window = new Window();
                 window.Params.ServerIPs = new[] { "127.0.0.1", "127.0.0.3" };
@@ -87,19 +94,13 @@ namespace BRIVONOR.Tests
                 Assert.Contains("average=200", log);
                 Assert.Contains("DarkField White Balance successful", log);
                 Assert.EndsWith("finished", log);
-            }
-            finally
-            {
-                server.StandardInput.Close();
-                server.WaitForExit(10000);
-            }
+            });
         }
 
         [Fact]
         public void ExampleRunsJobsAgainstTheServer()
         {
-            Process server = StartServer("127.0.0.2");
-            try
+            WithServer("127.0.0.2", delegate
             {
                 string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
                 ProcessStartInfo start = new ProcessStartInfo("mono", "SmtClientExample.exe Snap DownloadSetting SystemInfo");
@@ -117,12 +118,7 @@ namespace BRIVONOR.Tests
                 Assert.Contains("Setting Download successful", output);
                 Assert.Contains("SystemInfoForm closed by Exit after 5 updates", output);
                 Assert.Contains("Jobs finished: success", output);
-            }
-            finally
-            {
-                server.StandardInput.Close();
-                server.WaitForExit(10000);
-            }
+            });
         }
     }
 }

@@ -10,7 +10,6 @@
 // usage: SmtClientExample.exe [JOB ...]   (JobType names; all jobs when none is given)
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using BRIVONOR.ImageProcessing;
