@@ -47,7 +47,10 @@ namespace BRIVONOR.Tests
             Collection<ReportInfo> latest = null;
             AutoResetEvent changed = new AutoResetEvent(false);
             source.ReportInfosChanged += (sender, e) => { latest = e.ReportInfos; changed.Set(); };
-            File.Copy(Path.Combine(folder, "job002.xml"), Path.Combine(folder, "other001.xml"));
+            // Copied beside the folder and moved in, so the watcher never sees a half-written file.
+            string whole = folder + "-other001.xml";
+            File.Copy(Path.Combine(folder, "job002.xml"), whole, true);
+            File.Move(whole, Path.Combine(folder, "other001.xml"));
             Assert.True(changed.WaitOne(10000));
             Assert.Equal(2, latest.Count);
             File.Delete(Path.Combine(folder, "other001.xml"));
