@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization;
-using System.Threading;
 using BRIVONOR.DHCPServer;
 using Xunit;
 
@@ -53,8 +52,11 @@ namespace BRIVONOR.Tests
             start.RedirectStandardInput = true;
             start.RedirectStandardOutput = true;
             Process server = Process.Start(start);
+            string log = "";
             try {
-                Thread.Sleep(2000);
+                string line;
+                while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("Server socket created"))
+                    log += line + "\n";
                 string first = Client("02:00:00:00:00:01", "discover request 10.77.0.100 garbage inform 10.77.0.250");
                 string[] answers = first.Trim().Split('\n');
                 Assert.Contains("\"type\": \"OFFER\"", answers[0]);
@@ -73,7 +75,7 @@ namespace BRIVONOR.Tests
                 Assert.Contains("\"yiaddr\": \"10.77.0.100\"", Client("02:00:00:00:00:03", "discover"));
             } finally {
                 server.StandardInput.Close();
-                string log = server.StandardOutput.ReadToEnd();
+                log += server.StandardOutput.ReadToEnd();
                 server.WaitForExit();
                 Shell(Path.Combine(Examples, "netns.sh") + " down");
                 Assert.Contains("Dropped a malformed datagram", log);

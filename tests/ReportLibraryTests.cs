@@ -47,15 +47,21 @@ namespace BRIVONOR.Tests
             Collection<ReportInfo> latest = null;
             AutoResetEvent changed = new AutoResetEvent(false);
             source.ReportInfosChanged += (sender, e) => { latest = e.ReportInfos; changed.Set(); };
+            // The listing is raised each time the builder's queue runs empty, so a change may first
+            // show its removal step; wait for the listing that holds the change.
+            Func<int, bool> listed = count => {
+                while (changed.WaitOne(10000))
+                    if (latest.Count == count)
+                        return true;
+                return false;
+            };
             // Copied beside the folder and moved in, so the watcher never sees a half-written file.
             string whole = folder + "-other001.xml";
             File.Copy(Path.Combine(folder, "job002.xml"), whole, true);
             File.Move(whole, Path.Combine(folder, "other001.xml"));
-            Assert.True(changed.WaitOne(10000));
-            Assert.Equal(2, latest.Count);
+            Assert.True(listed(2));
             File.Delete(Path.Combine(folder, "other001.xml"));
-            Assert.True(changed.WaitOne(10000));
-            Assert.Single(latest);
+            Assert.True(listed(1));
             source.Dispose();
         }
 
