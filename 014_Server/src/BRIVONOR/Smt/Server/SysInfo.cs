@@ -70,11 +70,12 @@ namespace BRIVONOR.Smt.Server
 			}
 		}
 
-		/// <summary>A registry value as text, null when the key or value does not exist.</summary>
+		/// <summary>A registry value as text, empty when the key or value does not exist (the
+		/// client falls back to its default then).</summary>
 		public virtual string ReadRegistry(string key, string value)
 		{
 			object data = Registry.GetValue(key, value, null);
-			return data == null ? null : data.ToString();
+			return data == null ? "" : data.ToString();
 		}
 	}
 }
