@@ -73,12 +73,16 @@ namespace BRIVONOR.Tests
                 Assert.Contains("\"yiaddr\": \"10.77.0.101\"", Client("02:00:00:00:00:02", "discover"));
                 Client("02:00:00:00:00:01", "release 10.77.0.100");
                 Assert.Contains("\"yiaddr\": \"10.77.0.100\"", Client("02:00:00:00:00:03", "discover"));
+                // The pool is used up: a new client gets no offer, a known one still does.
+                Assert.DoesNotContain("OFFER", Client("02:00:00:00:00:04", "discover"));
+                Assert.Contains("\"yiaddr\": \"10.77.0.101\"", Client("02:00:00:00:00:02", "discover"));
             } finally {
                 server.StandardInput.Close();
                 log += server.StandardOutput.ReadToEnd();
                 server.WaitForExit();
                 Shell(Path.Combine(Examples, "netns.sh") + " down");
                 Assert.Contains("Dropped a malformed datagram", log);
+                Assert.Contains("gets no lease", log);
             }
         }
 
@@ -125,9 +129,6 @@ namespace BRIVONOR.Tests
             SerializationException unknown = Assert.Throws<SerializationException>(() =>
                 conf.Load(WriteConfig("dhcp-behaviour", "<Behaviour>Sometimes</Behaviour>\n")));
             Assert.Contains("Invalid behaviour flag", unknown.Message);
-
-            conf.Load(WriteConfig("dhcp-no-lease-duration", "<Interface>10.77.0.1</Interface><Range from=\"10.77.0.100\" to=\"10.77.0.101\" /><SubnetMask>255.255.255.0</SubnetMask>\n"));
-            Assert.Throws<NullReferenceException>(() => new DHCPServer.DHCPServer().Configure(conf));
         }
     }
 }

@@ -114,6 +114,21 @@ namespace BRIVONOR.Tests
             Assert.Equal(new[] { "Stop set 10.0" }, outputs.Where(o => o.StartsWith("Stop set")));
         }
 
+        [Fact]
+        public void RewinderKeepsTodaysLogAndDeletesThatOfTheSameDayEarlier()
+        {
+            DateTime now = DateTime.Now;
+            string today = Path.Combine(LectorSettings.Instance.LogFilePath, "Rewinder_event_" + now.ToString("yyyy-MM-dd") + ".txt");
+            string earlier = Path.Combine(LectorSettings.Instance.LogFilePath, "Rewinder_event_" + (now.Year - 1) + now.ToString("-MM-dd") + ".txt");
+            Directory.CreateDirectory(LectorSettings.Instance.LogFilePath);
+            File.WriteAllText(today, "today");
+            File.WriteAllText(earlier, "a year ago");
+            lock (Serial)
+                new RewinderControl(Board, false);
+            Assert.True(File.Exists(today));
+            Assert.False(File.Exists(earlier));
+        }
+
         class Reader : IBarcodeReader
         {
             public event EventHandler<BarcodeReaderDataReceivedEventArgs> DataReceived;

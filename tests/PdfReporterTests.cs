@@ -109,6 +109,21 @@ namespace BRIVONOR.Tests
         }
 
         [Fact]
+        public void SharkReelTakesTheJobTotalsOfTheLastReelFile()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pdfreporter-shark");
+            Directory.CreateDirectory(folder);
+            string xml = File.ReadAllText(Sample).Replace("<Type>LEX</Type>", "<Type>Shark4000</Type>");
+            foreach (string reel in new[] { "003", "001", "002" })
+                File.WriteAllText(Path.Combine(folder, "shark_" + reel + ".xml"),
+                    reel == "003" ? xml.Replace("<InspectedLength>2760<", "<InspectedLength>4321<") : xml);
+            string pdf = Path.Combine(folder, "reel1.pdf");
+            string output;
+            Assert.Equal(0, Run(out output, "/in=" + Path.Combine(folder, "shark_001.xml"), "/out=" + pdf));
+            Assert.Contains("4321.00 m", PdfText(pdf));
+        }
+
+        [Fact]
         public void CombinedFilterTellsWhetherAChildFiltersDefectiveRanges()
         {
             ReportEventFilter state = new ReportEventStateFilter(ReportEventState.Active, true);

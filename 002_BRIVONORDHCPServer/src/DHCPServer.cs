@@ -431,6 +431,11 @@ namespace BRIVONOR.DHCPServer
 						// A datagram that is no DHCP message is dropped; the server goes on.
 						Log.WriteEntry(string.Format("Dropped a malformed datagram from {0} ({1})", endpoint, e.Message), Log.Severity.Warning);
 					}
+					catch (InsufficientResourcesException e)
+					{
+						// This client gets no offer; the server goes on serving the others.
+						Log.WriteEntry(string.Format("Client ({0}) gets no lease: {1}", packet.ClientHardwareAddress, e.Message), Log.Severity.Warning);
+					}
 				}
 
 

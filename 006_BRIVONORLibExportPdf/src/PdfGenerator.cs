@@ -600,7 +600,7 @@ namespace BRIVONOR.Lib.Export.Pdf {
             if( mDataSource.Report.ProductName.Equals("QCenter", StringComparison.OrdinalIgnoreCase) )
             {
                 mSettings.GenerateToleranceTable = false;
-                GenerateClassificationTable = false;
+                mSettings.GenerateClassificationTable = false;
             }
 
             // generate classification Table if small and medium limits are positiv 

@@ -437,10 +437,10 @@ namespace PdfReporter
                     // Retrieve aggregated information from the last matching report file
                     try
                     {
-                        int pos = reportSource.Report.ReportPath.LastIndexOf('\\');
+                        int pos = reportSource.Report.ReportPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                         string workingDir;
-                        // A backslash at position 0 also falls back to the current directory. With
-                        // no backslash, pos is -1, so the file name below is the whole path.
+                        // A separator at position 0 also falls back to the current directory. With
+                        // no separator, pos is -1, so the file name below is the whole path.
                         if (pos > 0)
                             workingDir = reportSource.Report.ReportPath.Substring(0, pos);
                         else
@@ -455,7 +455,8 @@ namespace PdfReporter
                         System.IO.FileInfo[] rslt;
 
                         rslt = d.GetFiles(searchPattern, System.IO.SearchOption.TopDirectoryOnly);
-                        // This takes the last entry returned by GetFiles. If nothing matches, the
+                        Array.Sort(rslt, (a, b) => string.CompareOrdinal(a.Name, b.Name));
+                        // This takes the last file by name. If nothing matches, the
                         // index is -1, the call throws, and the catch leaves the report unchanged.
                         ReportInfo info = reportSource.GetReportInfo(rslt[rslt.Length - 1].FullName);
                         reportSource.Report.StartTime = info.StartTime;

@@ -164,7 +164,7 @@ namespace BRIVONOR.Product.Lector.Business.RewinderControl
 
                     if (dayPart == day)
                     {
-                        if (fileName != mLogFileName)
+                        if (!mLogFileName.EndsWith(@"\" + file.Name))
                         { // Delete file of the previous month
                             file.Delete();
                         }
