@@ -114,6 +114,10 @@ namespace BRIVONOR.Tests
                 foreach (VK vk in new[] { (VK)'H', (VK)'I', (VK)'5' })
                     press(a => a is KeyboardAllocation.CommonKey && ((KeyboardAllocation.CommonKey)a).KeyCode == vk);
                 Assert.Equal("hi5", keyboard.InputFieldText);
+                // Shift latches for one key; CapsLock stays on until it is pressed again.
+                foreach (VK vk in new[] { VK.LShiftKey, (VK)'A', VK.CapsLock, (VK)'B', (VK)'C', VK.CapsLock, (VK)'D' })
+                    press(a => a is KeyboardAllocation.CommonKey && ((KeyboardAllocation.CommonKey)a).KeyCode == vk);
+                Assert.Equal("hi5ABCd", keyboard.InputFieldText);
                 press(a => a is KeyboardAllocation.CtrlKey && ((KeyboardAllocation.CtrlKey)a).ControlKey == ControlKey.Accept);
                 Assert.Equal(KeyboardCloseReason.Accepted, reason);
             }

@@ -147,8 +147,22 @@ namespace BRIVONOR.Win32.Host
             return hdc;
         }
 
+        /// <summary>Releasing the window DC ends the frame paint, as on Windows: Mono repaints no
+        /// window whose frame paint is still pending.</summary>
         public static int ReleaseDC(IntPtr hwnd, IntPtr hdc)
         {
+            object window = HwndType.GetMethod("ObjectFromHandle", Any).Invoke(null, new object[] { hwnd });
+            FieldInfo framePending = HwndType.GetField("nc_expose_pending", Any);
+            if (window != null && (bool)framePending.GetValue(window)) {
+                framePending.SetValue(window, false);
+                HwndType.GetMethod("ClearNcInvalidArea", Any).Invoke(window, null);
+                // A client paint asked for meanwhile was held back behind the frame paint.
+                if ((bool)HwndType.GetField("expose_pending", Any).GetValue(window)) {
+                    object queue = HwndType.GetProperty("Queue", Any).GetValue(window, null);
+                    object paint = queue.GetType().GetProperty("Paint", Any).GetValue(queue, null);
+                    paint.GetType().GetMethod("Enqueue", Any).Invoke(paint, new[] { window });
+                }
+            }
             return DeleteDC(hdc);
         }
 
@@ -273,7 +287,7 @@ namespace BRIVONOR.Win32.Host
         #region keyboard
 
         const int VK_SHIFT = 0x10, VK_CONTROL = 0x11, VK_MENU = 0x12, VK_CAPITAL = 0x14, VK_NUMLOCK = 0x90, VK_SCROLL = 0x91;
-        const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101, WM_SYSKEYDOWN = 0x104, WM_SYSKEYUP = 0x105;
+        const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101, WM_CHAR = 0x102, WM_SYSKEYDOWN = 0x104, WM_SYSKEYUP = 0x105;
         static readonly byte[] sKeyState = new byte[256];
 
         public static short GetKeyState(int vk)
@@ -303,7 +317,7 @@ namespace BRIVONOR.Win32.Host
                 { 0x33, 0xBC }, { 0x34, 0xBE }, { 0x35, 0xBF }, { 0x36, 0xA1 }, { 0x37, 0x6A }, { 0x38, 0xA4 }, { 0x39, 0x20 },
                 { 0x3A, 0x14 }, { 0x45, 0x90 }, { 0x46, 0x91 }, { 0x47, 0x24 }, { 0x48, 0x26 }, { 0x49, 0x21 }, { 0x4A, 0x6D },
                 { 0x4B, 0x25 }, { 0x4C, 0x0C }, { 0x4D, 0x27 }, { 0x4E, 0x6B }, { 0x4F, 0x23 }, { 0x50, 0x28 }, { 0x51, 0x22 },
-                { 0x52, 0x2D }, { 0x53, 0x2E }, { 0x57, 0x7A }, { 0x58, 0x7B },
+                { 0x52, 0x2D }, { 0x53, 0x2E }, { 0x56, 0xE2 }, { 0x57, 0x7A }, { 0x58, 0x7B },
                 { 0xE01C, 0x0D }, { 0xE01D, 0xA3 }, { 0xE035, 0x6F }, { 0xE038, 0xA5 }, { 0xE047, 0x24 }, { 0xE048, 0x26 },
                 { 0xE049, 0x21 }, { 0xE04B, 0x25 }, { 0xE04D, 0x27 }, { 0xE04F, 0x23 }, { 0xE050, 0x28 }, { 0xE051, 0x22 },
                 { 0xE052, 0x2D }, { 0xE053, 0x2E }, { 0xE05B, 0x5B }, { 0xE05C, 0x5C }, { 0xE05D, 0x5D },
@@ -363,6 +377,7 @@ namespace BRIVONOR.Win32.Host
                 case 0xDC: return shift ? '|' : '\\';
                 case 0xDD: return shift ? '}' : ']';
                 case 0xDE: return shift ? '"' : '\'';
+                case 0xE2: return shift ? '|' : '\\';
             }
             return '\0';
         }
@@ -440,9 +455,15 @@ namespace BRIVONOR.Win32.Host
             IntPtr focus = (IntPtr)X("GetFocus", Type.EmptyTypes);
             if (focus == IntPtr.Zero)
                 return;
-            // The message loop translates the key down into its character, as on Windows.
-            IntPtr lParam = new IntPtr(1 | (scan << 16) | (up ? unchecked((int)0xC0000000) : 0));
-            PostMessage(focus, message, new IntPtr(vk), lParam);
+            // The window gets the generic modifier key, and the character the key types under the
+            // key state of this call, as on Windows. Bit 31 keeps Mono's message loop from
+            // translating the key down once more under its own key state.
+            int windowVk = vk >= 0xA0 && vk <= 0xA5 ? VK_SHIFT + (vk - 0xA0) / 2 : vk;
+            IntPtr lParam = new IntPtr(1 | (scan << 16) | unchecked((int)0x80000000) | (up ? 0x40000000 : 0));
+            PostMessage(focus, message, new IntPtr(windowVk), lParam);
+            char c = up || alt ? '\0' : Character(vk, sKeyState);
+            if (c != '\0')
+                PostMessage(focus, WM_CHAR, new IntPtr(c), new IntPtr(1 | (scan << 16)));
         }
 
         #endregion
