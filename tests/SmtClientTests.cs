@@ -98,26 +98,37 @@ namespace BRIVONOR.Tests
         }
 
         [Fact]
-        public void ExampleRunsJobsAgainstTheServer()
+        public void ExampleRunsEveryJobTwiceAgainstOneServer()
         {
             WithServer("127.0.0.2", delegate
             {
                 string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
-                ProcessStartInfo start = new ProcessStartInfo("mono", "SmtClientExample.exe Snap DownloadSetting SystemInfo");
+                ProcessStartInfo start = new ProcessStartInfo("mono", "SmtClientExample.exe WhiteBalance BlackReference ShadingReference " +
+                    "Snap DownloadSoftware DownloadSetting CalibrationCopy SystemInfo Diagnostics");
                 start.WorkingDirectory = Path.Combine(root, "examples", "SmtClient", "bin", "Debug", "net48");
                 start.UseShellExecute = false;
                 start.RedirectStandardOutput = true;
-                string output;
-                using (Process example = Process.Start(start))
+                // The second run finds the ICM as the first one left it.
+                for (int run = 0; run < 2; run++)
                 {
-                    output = example.StandardOutput.ReadToEnd();
-                    example.WaitForExit();
+                    string output;
+                    using (Process example = Process.Start(start))
+                    {
+                        output = example.StandardOutput.ReadToEnd();
+                        example.WaitForExit();
+                    }
+                    Assert.Contains("DarkField White Balance successful", output);
+                    Assert.Contains("DarkField BlackAutoShading Reference Acquisition successful", output);
+                    Assert.Contains("DarkField Shading Reference Acquisition successful", output);
+                    Assert.Contains("Image 'Image': 2048 x 64", output);
+                    Assert.Contains("Software Download successful", output);
+                    Assert.Contains("DownloadSettingsForm: OK", output);
+                    Assert.Contains("Setting Download successful", output);
+                    Assert.Contains("DarkField Calibration Values Copy successful", output);
+                    Assert.Contains("SystemInfoForm closed by Exit after 5 updates", output);
+                    Assert.Contains("Sync IO Diagnostics", output);
+                    Assert.DoesNotContain("ICM line length:  8", output);
                 }
-                Assert.Contains("Image 'Image': 2048 x 64", output);
-                Assert.Contains("DownloadSettingsForm: OK", output);
-                Assert.Contains("Setting Download successful", output);
-                Assert.Contains("SystemInfoForm closed by Exit after 5 updates", output);
-                Assert.Contains("Jobs finished: success", output);
             });
         }
     }

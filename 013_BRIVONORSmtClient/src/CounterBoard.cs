@@ -149,8 +149,10 @@ namespace BRIVONOR.Smt.Client
             lock (sBoard)
             {
                 // -1 makes the first interrupt count, usually 0, look consecutive instead of like
-                // a break.
+                // a break; with no encoder count yet, the first format is measured from the first
+                // boundary.
                 sLastInterruptCount = -1;
+                sLastEncoderCount = -1;
                 sIndex = 0;
                 sFormatLenEncClk = new int[formats];
                 Check(sBoard.CLoad(CounterRegister.LoadReg2, 0));

@@ -1,8 +1,8 @@
 // Example of the SMT client library (013, with the forms of 015): it does the calling window's
 // part. The window implements ISmtFeedback: it shows the images in an ImageView, writes the
 // reports, answers each user intervention with OK, returns the GUI parameters, and shows
-// SystemInfoForm and DownloadSettingsForm when the controller asks (the settings dialog is
-// accepted after two seconds, as an operator would press Download; SystemInfoForm's Exit is
+// SystemInfoForm and DownloadSettingsForm when the controller asks (the settings dialog's Download
+// button is pressed after two seconds, as an operator would; SystemInfoForm's Exit is
 // pressed after five updates). The server addresses come
 // from DHCP-Server-Config.xml beside the program: the OCO is 127.0.0.1, PCO 1 is 127.0.0.2, where
 // the SMT server of 014 is to run.
@@ -97,7 +97,7 @@ class SmtWindow : Form, ISmtFeedback
             using (DownloadSettingsForm dialog = new DownloadSettingsForm(info))
             {
                 Timer accept = new Timer { Interval = 2000 };
-                accept.Tick += delegate { accept.Stop(); dialog.DialogResult = DialogResult.OK; };
+                accept.Tick += delegate { accept.Stop(); ((Button)dialog.Controls.Find("mDownloadBtn", true)[0]).PerformClick(); };
                 accept.Start();
                 Console.WriteLine("DownloadSettingsForm: {0}", dialog.ShowDialog(this));
             }

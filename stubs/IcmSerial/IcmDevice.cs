@@ -1,6 +1,7 @@
 // Stand-in for the ICM camera head on the far end of the serial link (a device; see the README).
 // It keeps the setting tags it is sent, answers reads from them, and its actual gains follow its
-// LED currents. Commands and answers are 16-bit word frames: word 0 the two-character command,
+// LED currents. Burning a setting keeps the current tags as that setting; loading a setting brings
+// its tags back (a setting never burned holds the tags the head started with). Commands and answers are 16-bit word frames: word 0 the two-character command,
 // word 1 the length after the five header words, the data, and a checksum word last.
 using System;
 using System.Collections.Generic;
@@ -10,13 +11,16 @@ internal class IcmDevice
     const int HeaderLength = 5;
     const ushort Bool = 0, True = 1 << 13, Short = 2 << 13, Long = 3 << 13, Var = 4 << 13, Cont = 5 << 13;
     const int TagMask = (1 << 13) - 1, FormatMask = 7 << 13;
-    const int LineLength = 0x233, ActualGains = 0x1c0, LedCurrent = 0x345, LedOnMode = 0x34a, ActiveSetting = 0x241;
+    const int LineLength = 0x233, ActualGains = 0x1c0, LedCurrent = 0x345, LedOnMode = 0x34a, ActiveSetting = 0x241, BurnSetting = 0x240;
 
     /// <summary>The camera head this server's ICM is connected to.</summary>
     public static readonly IcmDevice Current = new IcmDevice(2048);
 
     /// <summary>One setting: its tag word(s) exactly as they stand in a tag stream.</summary>
     readonly SortedDictionary<int, ushort[]> mSettings = new SortedDictionary<int, ushort[]>();
+    /// <summary>The settings burned, by number, and the tags the head started with.</summary>
+    readonly Dictionary<int, SortedDictionary<int, ushort[]>> mBurned = new Dictionary<int, SortedDictionary<int, ushort[]>>();
+    readonly SortedDictionary<int, ushort[]> mStartTags;
     readonly object mLock = new object();
     public int Progress;
 
@@ -53,11 +57,24 @@ internal class IcmDevice
             Set(group, new ushort[] { Var | 0x364, 2, 0x2E32, 0x0030 });             // LedVersion "2.0"
         }
         UpdateGains();
+        mStartTags = new SortedDictionary<int, ushort[]>(mSettings);
     }
 
     void Set(int group, ushort[] tag)
     {
-        mSettings[(group << 16) | (tag[0] & TagMask)] = tag;
+        int tagNumber = tag[0] & TagMask;
+        if (group == 0 && tagNumber == BurnSetting)
+            mBurned[tag[1]] = new SortedDictionary<int, ushort[]>(mSettings);
+        else if (group == 0 && tagNumber == ActiveSetting && mStartTags != null) {
+            SortedDictionary<int, ushort[]> stored;
+            if (!mBurned.TryGetValue(tag[1], out stored))
+                stored = mStartTags;
+            mSettings.Clear();
+            foreach (KeyValuePair<int, ushort[]> entry in stored)
+                mSettings[entry.Key] = entry.Value;
+        }
+        if (tagNumber != BurnSetting)
+            mSettings[(group << 16) | tagNumber] = tag;
     }
 
     int Get(int group, int tag)
