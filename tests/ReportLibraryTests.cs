@@ -103,7 +103,7 @@ namespace BRIVONOR.Tests
             string copy = Path.Combine(folder, "copy");
             Directory.CreateDirectory(copy);
             reread.SaveReportAsXml(Path.Combine(copy, "saved001.xml"));
-            Assert.Equal(new[] { "repeat.bmp", "saved001.xml" }, Directory.GetFiles(copy).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "repeat.png", "saved001.xml" }, Directory.GetFiles(copy).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(events, Open(Path.Combine(copy, "saved001.xml")).GetAllEvents().Length);
         }
     }

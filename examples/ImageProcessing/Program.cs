@@ -21,8 +21,12 @@ class Program
         BrivonorImage mirrored = new BrivonorImage();
         Img.Mirror(image, mirrored, IppiAxis.Vertical);
         mirrored.Title = "Mirrored";
+        // The view colours the sign of a one-plane float image, so the derivative is taken of the
+        // grey values.
+        BrivonorImage grey = new BrivonorImage();
+        Img.ConvertToMonochrome(image, grey);
         BrivonorImage derived = new BrivonorImage();
-        Img.ConvertToFloat(image, derived);
+        Img.ConvertToFloat(grey, derived);
         Img.DeriveHorizontal(derived, derived, 2);
         derived.Title = "Horizontal derivative";
         derived.ViewAttributes.SignToColor = true;

@@ -36,40 +36,71 @@ class Program
                 e.IsMasterDefect ? " (x" + e.Defect.DuplicateCount + ")" : "");
     }
 
-    static void WaitForInfos(string what)
+    static Collection<ReportInfo> sLatest;
+
+    /// <summary>Waits for the listing that holds the change and prints it: the library raises a
+    /// listing each time its queue runs empty, so a change may first show its removal step.</summary>
+    static void WaitForInfos(string what, Func<Collection<ReportInfo>, bool> holds)
     {
-        Console.WriteLine(sInfosChanged.WaitOne(10000) ? "ReportInfosChanged after " + what : "no ReportInfosChanged after " + what);
+        while (sInfosChanged.WaitOne(10000))
+            if (holds(sLatest)) {
+                PrintInfos("ReportInfosChanged after " + what, sLatest);
+                return;
+            }
+        Console.WriteLine("no ReportInfosChanged after " + what);
+    }
+
+    static bool Lists(Collection<ReportInfo> infos, string name, string jobName)
+    {
+        foreach (ReportInfo info in infos)
+            if (Path.GetFileName(info.ReportPath) == name && info.JobName == jobName)
+                return true;
+        return false;
     }
 
     static int Main(string[] args)
     {
-        // The reports are worked on in a copy, as a program works on its report folder.
+        // The reports are worked on in a copy, in a new folder, as a program works on its report
+        // folder; a folder that holds anything is refused, so nothing of the user's is touched.
         string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "reports");
-        string folder = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "report-library-example");
-        if (Directory.Exists(folder))
-            Directory.Delete(folder, true);
+        string folder = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+        if (Directory.Exists(folder) && Directory.GetFileSystemEntries(folder).Length > 0) {
+            Console.WriteLine("{0} is not empty; give a new or empty folder", folder);
+            return 1;
+        }
         Directory.CreateDirectory(Path.Combine(folder, "img"));
         foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
             File.Copy(file, Path.Combine(folder, file.Substring(shipped.Length + 1)));
 
-        // Listing: job001.xml and job002.xml are the two reels of one report.
+        // Listing: job001.xml and job002.xml are the two reels of one report. A new or changed
+        // report is written beside the folder and moved in whole, as the watcher must never read
+        // a file half-written.
         ReportDataSource lister = ReportDataSource.Create(ReportDataSourceType.Xml, new Settings());
         PrintInfos("GetReportInfos", lister.GetReportInfos(folder, false));
-        lister.ReportInfosChanged += (sender, e) => { PrintInfos("  changed", e.ReportInfos); sInfosChanged.Set(); };
+        lister.ReportInfosChanged += (sender, e) => { sLatest = e.ReportInfos; sInfosChanged.Set(); };
         string added = Path.Combine(folder, "other001.xml");
-        File.Copy(Path.Combine(folder, "job002.xml"), added);
-        WaitForInfos("adding other001.xml");
-        File.SetLastWriteTime(added, DateTime.Now.AddMinutes(1));
-        File.AppendAllText(added, " ");
-        WaitForInfos("changing other001.xml");
+        string beside = folder + "-other001.xml";
+        string other = File.ReadAllText(Path.Combine(folder, "job002.xml"));
+        File.WriteAllText(beside, other);
+        File.Move(beside, added);
+        WaitForInfos("adding other001.xml", infos => Lists(infos, "other001.xml", "Label job"));
+        File.WriteAllText(beside, other.Replace("<JobName>Label job<", "<JobName>Other job<"));
+        File.Replace(beside, added, null);
+        WaitForInfos("changing other001.xml", infos => Lists(infos, "other001.xml", "Other job"));
         File.Delete(added);
-        WaitForInfos("removing other001.xml");
-
-        ReportDataSource asyncLister = ReportDataSource.Create(ReportDataSourceType.Xml, new Settings());
-        asyncLister.ReportInfosChanged += (sender, e) => { PrintInfos("GetReportInfos async", e.ReportInfos); sInfosChanged.Set(); };
-        Console.WriteLine("async call returns {0}", asyncLister.GetReportInfos(folder, true) == null ? "null" : "a list");
-        WaitForInfos("the asynchronous listing");
+        WaitForInfos("removing other001.xml", infos => infos.Count == 1);
         lister.Dispose();
+
+        // The asynchronous listing comes as the first ReportInfosChanged of its own data source.
+        ReportDataSource asyncLister = ReportDataSource.Create(ReportDataSourceType.Xml, new Settings());
+        Collection<ReportInfo> asyncInfos = null;
+        ManualResetEvent asyncListed = new ManualResetEvent(false);
+        asyncLister.ReportInfosChanged += (sender, e) => { if (asyncInfos == null) asyncInfos = e.ReportInfos; asyncListed.Set(); };
+        Console.WriteLine("async call returns {0}", asyncLister.GetReportInfos(folder, true) == null ? "null" : "a list");
+        if (asyncListed.WaitOne(10000))
+            PrintInfos("ReportInfosChanged after the asynchronous listing", asyncInfos);
+        else
+            Console.WriteLine("no ReportInfosChanged after the asynchronous listing");
         asyncLister.Dispose();
 
         // Open reel 1 of the job.
