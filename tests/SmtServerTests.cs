@@ -66,5 +66,19 @@ namespace BRIVONOR.Tests
             }
             Assert.Equal("/tmp/DHCP-Server-Config.xml", sysInfo.ReadRegistry(@"HKEY_CURRENT_USER\Software\BRIVONOR-Test", "ConfigFilePath"));
         }
+
+        [Fact]
+        public void WmiQueryAnswersFromThisMachine()
+        {
+            SysInfo sysInfo = mServer.Get<SysInfo>("Smt.SysInfo");
+            WmiObject memory = Assert.Single(sysInfo.WmiQuery(@"\root\cimv2", "select TotalPhysicalMemory from Win32_ComputerSystem"));
+            string total = System.Text.RegularExpressions.Regex.Match(File.ReadAllText("/proc/meminfo"), @"MemTotal:\s*(\d+)").Groups[1].Value;
+            Assert.Equal(ulong.Parse(total) * 1024, memory["TotalPhysicalMemory"]);
+            WmiObject process = Assert.Single(sysInfo.WmiQuery(@"\root\cimv2", "select Name from Win32_Process where ProcessId=" + Process.GetCurrentProcess().Id));
+            Assert.Equal(File.ReadAllText("/proc/self/comm").Trim(), process["Name"]);
+            // The loopback interface is no Ethernet adapter, but has a connection name.
+            WmiObject[] cards = sysInfo.WmiQuery(@"\root\cimv2", "select * from Win32_NetworkAdapter where AdapterType=\"Ethernet 802.3\" or NetConnectionID>\"\"");
+            Assert.Contains(cards, card => "lo".Equals(card["NetConnectionID"]));
+        }
     }
 }

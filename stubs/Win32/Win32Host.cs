@@ -1,10 +1,11 @@
-// Stand-in for the Windows API (user32, gdi32 and the kernel32 profile functions) under Mono, where
-// these libraries do not exist (see the README). libbrivonorwin32.so exports the entry points the
-// project calls and hands each call to the method of the same name here, which does the work on
-// Mono's own window system: messages go through Mono's XplatUI to the window's WndProc, window
-// rectangles are the controls' bounds, device contexts are System.Drawing Graphics (an HDC is the
-// libgdiplus graphics pointer, as Mono's Graphics.GetHdc gives it), key events reach the focused
-// window, and the profile functions read and write INI files.
+// Stand-in for the Windows API (user32, gdi32, the kernel32 profile functions and disk cache query)
+// under Mono, where these libraries do not exist (see the README). libbrivonorwin32.so exports the
+// entry points the project calls and hands each call to the method of the same name here, which
+// does the work on Mono's own window system: messages go through Mono's XplatUI to the window's
+// WndProc, window rectangles are the controls' bounds, device contexts are System.Drawing Graphics
+// (an HDC is the libgdiplus graphics pointer, as Mono's Graphics.GetHdc gives it), key events reach
+// the focused window, the profile functions read and write INI files, and a disk's write cache is
+// the kernel's.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -464,6 +465,45 @@ namespace BRIVONOR.Win32.Host
             char c = up || alt ? '\0' : Character(vk, sKeyState);
             if (c != '\0')
                 PostMessage(focus, WM_CHAR, new IntPtr(c), new IntPtr(1 | (scan << 16)));
+        }
+
+        #endregion
+
+        #region disks
+
+        static readonly Dictionary<IntPtr, string> sDisks = new Dictionary<IntPtr, string>();
+
+        /// <summary>Opens a disk by its device path (/dev/NAME); -1 when the kernel lists no such
+        /// block device.</summary>
+        public static IntPtr CreateFile(IntPtr name, uint access, uint share, IntPtr security, uint creation, uint flags, IntPtr template)
+        {
+            string block = "/sys/block/" + Path.GetFileName(Marshal.PtrToStringUni(name));
+            if (!Directory.Exists(block))
+                return new IntPtr(-1);
+            IntPtr handle = new IntPtr(sNextObject += 4);
+            sDisks[handle] = block;
+            return handle;
+        }
+
+        const uint IOCTL_DISK_GET_CACHE_INFORMATION = 0x000740D4;
+
+        /// <summary>Answers IOCTL_DISK_GET_CACHE_INFORMATION (DISK_CACHE_INFORMATION, whose
+        /// WriteCacheEnabled is its third byte) from the disk's write cache mode: on for "write
+        /// back"; fails where the kernel shows none.</summary>
+        public static int DeviceIoControl(IntPtr device, uint code, IntPtr input, int inputSize, IntPtr output, int outputSize, IntPtr returned, IntPtr overlapped)
+        {
+            string block;
+            if (code != IOCTL_DISK_GET_CACHE_INFORMATION || !sDisks.TryGetValue(device, out block) || !File.Exists(block + "/queue/write_cache"))
+                return 0;
+            Marshal.Copy(new byte[outputSize], 0, output, outputSize);
+            Marshal.WriteByte(output, 2, (byte)(File.ReadAllText(block + "/queue/write_cache").Trim() == "write back" ? 1 : 0));
+            Marshal.WriteInt32(returned, outputSize);
+            return 1;
+        }
+
+        public static int CloseHandle(IntPtr handle)
+        {
+            return sDisks.Remove(handle) ? 1 : 0;
         }
 
         #endregion

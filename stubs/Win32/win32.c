@@ -1,10 +1,12 @@
-/* Stand-in for the Windows API under Mono (user32, gdi32 and the kernel32 profile functions): each
+/* Stand-in for the Windows API under Mono (user32, gdi32, the kernel32 profile functions and disk
+ * cache query): each
  * entry point the project calls hands its arguments to the method of the same name in
  * BRIVONOR.Win32.Host.Api (Win32Host.cs, beside this library), which does the work on Mono's
  * window system. Built with gcc against the headers of Mono's embedding API; the running Mono
  * process provides the symbols. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
+#include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -106,6 +108,24 @@ int SetDIBitsToDevice(void *hdc, int x, int y, int w, int h, int sx, int sy, int
 { void *a[] = { &hdc, &x, &y, &w, &h, &sx, &sy, &start, &lines, &bits, &bmi, &usage }; return RESULT(int, call("SetDIBitsToDevice", 12, a)); }
 
 /* kernel32 */
+void *CreateFile(const void *name, unsigned access, unsigned share, void *security, unsigned creation, unsigned flags, void *tmpl)
+{
+    void *a[] = { &name, &access, &share, &security, &creation, &flags, &tmpl };
+    void *handle = RESULT(void *, call("CreateFile", 7, a));
+    if (handle == (void *)-1)
+        errno = ENOENT;
+    return handle;
+}
+int DeviceIoControl(void *device, unsigned code, void *in, int in_size, void *out, int out_size, void *returned, void *overlapped)
+{
+    void *a[] = { &device, &code, &in, &in_size, &out, &out_size, &returned, &overlapped };
+    int done = RESULT(int, call("DeviceIoControl", 8, a));
+    if (!done)
+        errno = ENOTTY;
+    return done;
+}
+int CloseHandle(void *handle)
+{ void *a[] = { &handle }; return RESULT(int, call("CloseHandle", 1, a)); }
 void *GetModuleHandle(const char *name)
 { void *a[] = { &name }; return RESULT(void *, call("GetModuleHandle", 1, a)); }
 int GetPrivateProfileString(const char *section, const char *key, const char *def, char *buffer, int size, const char *file)
