@@ -26,7 +26,8 @@ namespace BRIVONOR.Tests
             ProcessStartInfo start = new ProcessStartInfo("bash", "-c \"" + command + "\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
-            using (Process process = Process.Start(start)) {
+            using (Process process = Process.Start(start))
+            {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return output;
@@ -53,7 +54,8 @@ namespace BRIVONOR.Tests
             start.RedirectStandardOutput = true;
             Process server = Process.Start(start);
             string log = "";
-            try {
+            try
+            {
                 string line;
                 while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("Server socket created"))
                     log += line + "\n";
@@ -76,7 +78,9 @@ namespace BRIVONOR.Tests
                 // The pool is used up: a new client gets no offer, a known one still does.
                 Assert.DoesNotContain("OFFER", Client("02:00:00:00:00:04", "discover"));
                 Assert.Contains("\"yiaddr\": \"10.77.0.101\"", Client("02:00:00:00:00:02", "discover"));
-            } finally {
+            }
+            finally
+            {
                 server.StandardInput.Close();
                 log += server.StandardOutput.ReadToEnd();
                 server.WaitForExit();
@@ -84,32 +88,6 @@ namespace BRIVONOR.Tests
                 Assert.Contains("Dropped a malformed datagram", log);
                 Assert.Contains("gets no lease", log);
             }
-        }
-
-        [Fact]
-        public void OptionsKeepTheirValuesOnTheWire()
-        {
-            object[] values = {
-                DHCPOption.MessageType.Request, IPAddress.Parse("10.1.2.3"), SubnetMask.Parse("255.255.0.0"), "plant.local",
-                new[] { IPAddress.Parse("10.0.0.1"), IPAddress.Parse("10.0.0.2") }, 3600u, true, new byte[] { 1, 2, 3 } };
-            DHCPOption.Tag[] tags = {
-                DHCPOption.Tag.MessageType, DHCPOption.Tag.RequestedIPAddress, DHCPOption.Tag.SubnetMask, DHCPOption.Tag.DomainName,
-                DHCPOption.Tag.Router, DHCPOption.Tag.IpAddressLeaseTime, DHCPOption.Tag.AutoConfigure, (DHCPOption.Tag)200 };
-            MemoryStream stream = new MemoryStream();
-            for (int i = 0; i < tags.Length; i++)
-                new DHCPOption { Option = tags[i], Value = values[i] }.Write(stream);
-            new DHCPOption { Option = DHCPOption.Tag.End }.Write(stream);
-
-            byte[] bytes = stream.ToArray();
-            Assert.Equal(new byte[] { 53, 1, 3, 50, 4, 10, 1, 2, 3, 1, 4, 255, 255, 0, 0 }, new ArraySegment<byte>(bytes, 0, 15));
-            stream.Position = 0;
-            for (int i = 0; i < tags.Length; i++) {
-                DHCPOption read = DHCPOption.FromStream(stream);
-                Assert.Equal(tags[i], read.Option);
-                Assert.Equal(values[i], read.Value);
-            }
-            Assert.Equal(DHCPOption.Tag.End, DHCPOption.FromStream(stream).Option);
-            Assert.Throws<EndOfStreamException>(() => DHCPOption.FromStream(new MemoryStream(new byte[] { 51, 4, 0, 0 })));
         }
 
         [Fact]

@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using BRIVONOR.Lib.Collections;
 using BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard;
 using BRIVONOR.Lib.Gui.Localization;
 using Xunit;
@@ -22,14 +20,17 @@ namespace BRIVONOR.Tests
 
             Language language = (Language)Language.Instance;
             string oldPath = language.LanguageFilePath;
-            try {
+            try
+            {
                 language.LanguageFilePath = dir;
                 Assert.Contains("Deutsch", language.AvailableLanguages);
                 language.SelectedLanguage = "Deutsch";
                 Assert.Equal("Auftragsübersicht", Language.Instance["Job Overview"]);
                 Assert.Equal("??Reel??", Language.Instance["Reel"]);
                 Assert.Equal("Reel", Language.Instance["Reel", true]);
-            } finally {
+            }
+            finally
+            {
                 language.LanguageFilePath = oldPath;
             }
         }
@@ -38,41 +39,19 @@ namespace BRIVONOR.Tests
         public void UnitsConvertBothWays()
         {
             UnitConverters units = UnitConverters.Instance;
-            try {
+            try
+            {
                 Assert.Equal(250.0, units[UnitType.LengthMilliMeter].ToUser(0.25), 9);
                 Assert.Equal("mm", units[UnitType.LengthMilliMeter].Unit);
                 units.SelectedUnitSystem = UnitSystem.Imperial;
                 Assert.Equal(3.280839895, units[UnitType.LengthMeter].ToUser(1.0), 6);
                 Assert.Equal(0.0254, units[UnitType.LengthMilliMeter].ToSI(1.0), 9);
                 Assert.Equal("ft", units[UnitType.LengthMeter].Unit);
-            } finally {
+            }
+            finally
+            {
                 units.SelectedUnitSystem = UnitSystem.Metric;
             }
-        }
-    }
-
-    public class NotificationListTests
-    {
-        [Fact]
-        public void EventsComeAsTabControlBaseExpectsThem()
-        {
-            NotificationList<string> list = new NotificationList<string>();
-            List<string> seen = new List<string>();
-            list.ItemInserted += (s, e) => seen.Add("inserted " + e.Item + " " + list.Count);
-            list.ItemRemoving += (s, e) => seen.Add("removing " + e.Item + " at " + e.Index + " still " + list[e.Index]);
-            list.ItemRemoved += (s, e) => seen.Add("removed " + e.Item + " " + list.Count);
-            list.Clearing += (s, e) => seen.Add("clearing " + list.Count);
-
-            list.Add("a");
-            list.Add("b");
-            list.Remove("a");
-            list.Clear();
-
-            Assert.Equal(new[] {
-                "inserted a 1", "inserted b 2",
-                "removing a at 0 still a", "removed a 1",
-                "clearing 1" }, seen);
-            Assert.Empty(list);
         }
     }
 

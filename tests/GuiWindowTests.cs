@@ -17,7 +17,8 @@ namespace BRIVONOR.Tests
     {
         static void Pump(Form form)
         {
-            for (int i = 0; i < 20; i++) {
+            for (int i = 0; i < 20; i++)
+            {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(20);
             }
@@ -29,8 +30,10 @@ namespace BRIVONOR.Tests
 
             public LayoutDialog()
             {
-                using (NewColumn()) {
-                    using (NewRow()) {
+                using (NewColumn())
+                {
+                    using (NewRow())
+                    {
                         Fixed = new Panel();
                         Add(Fixed, 100, 40);
                         Wide = new Panel();
@@ -45,7 +48,8 @@ namespace BRIVONOR.Tests
         [Fact]
         public void DialogLaysOutItsRowsAndColumnsAtItsSize()
         {
-            using (Form form = new Form { ClientSize = new Size(400, 300) }) {
+            using (Form form = new Form { ClientSize = new Size(400, 300) })
+            {
                 LayoutDialog dialog = new LayoutDialog();
                 form.Controls.Add(dialog);
                 form.Show();
@@ -61,7 +65,8 @@ namespace BRIVONOR.Tests
         [Fact]
         public void RemovingTabsKeepsAPageActive()
         {
-            using (Form form = new Form { ClientSize = new Size(300, 200) }) {
+            using (Form form = new Form { ClientSize = new Size(300, 200) })
+            {
                 TabControl tabs = new TabControl { Dock = DockStyle.Fill };
                 form.Controls.Add(tabs);
                 TabPage first = new TabPage("First"), second = new TabPage("Second"), third = new TabPage("Third");
@@ -84,7 +89,8 @@ namespace BRIVONOR.Tests
         [Fact]
         public void OnScreenKeyboardTypesIntoItsFieldAndAccepts()
         {
-            using (Form form = new Form()) {
+            using (Form form = new Form())
+            {
                 KeyboardCtrl keyboard = Keyboards.CreateReducedKeyPadCtrl();
                 keyboard.Dock = DockStyle.Fill;
                 form.ClientSize = keyboard.GetPreferredSize(Size.Empty);
@@ -97,10 +103,13 @@ namespace BRIVONOR.Tests
                 MethodInfo down = typeof(KeyboardCtrl).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic);
                 MethodInfo up = typeof(KeyboardCtrl).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic);
                 IEnumerable keys = (IEnumerable)typeof(KeyboardCtrl).GetField("mKeys", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(keyboard);
-                Action<Func<KeyboardAllocation.KeyBase, bool>> press = match => {
-                    foreach (object key in keys) {
+                Action<Func<KeyboardAllocation.KeyBase, bool>> press = match =>
+                {
+                    foreach (object key in keys)
+                    {
                         KeyboardAllocation.KeyBase allocation = (KeyboardAllocation.KeyBase)key.GetType().GetProperty("KeyAllocation").GetValue(key, null);
-                        if (allocation != null && match(allocation)) {
+                        if (allocation != null && match(allocation))
+                        {
                             Rectangle rect = (Rectangle)key.GetType().GetProperty("Rect").GetValue(key, null);
                             MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0);
                             down.Invoke(keyboard, new object[] { click });

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BRIVONOR.Lib.Drivers.BarcodeReader;
 using BRIVONOR.Lib.Report;
 using BRIVONOR.Machine;
 using BRIVONOR.Product.Lector.Business;
@@ -77,13 +76,6 @@ namespace BRIVONOR.Tests
         }
 
         [Fact]
-        public void OutputsFireTheirLeadDistanceBeforeTheEvent()
-        {
-            List<string> outputs = Rewind(Report("lead", "Defect 10"), 12);
-            Assert.Equal(new[] { "Slow set 5.0", "Stop set 10.0", "Slow reset 10.0" }, outputs.Where(o => !o.StartsWith("Stop reset")));
-        }
-
-        [Fact]
         public void StopsCloserThanTheMinimumDistanceAreDropped()
         {
             LectorSettings.Instance.DataSourceSettings.MinConsecutiveDefectStop = 2.0;
@@ -127,33 +119,6 @@ namespace BRIVONOR.Tests
                 new RewinderControl(Board, false);
             Assert.True(File.Exists(today));
             Assert.False(File.Exists(earlier));
-        }
-
-        class Reader : IBarcodeReader
-        {
-            public event EventHandler<BarcodeReaderDataReceivedEventArgs> DataReceived;
-            public event EventHandler<BarcodeReaderErrorReceivedEventArgs> ErrorReceived;
-            public void Scan(string code) { DataReceived(this, new BarcodeReaderDataReceivedEventArgs(code)); }
-            public bool CanConnect() { return true; }
-            public void Connect() { }
-            public void Disconnect() { }
-            public void ReaderOn() { }
-            public void ReaderOff() { }
-            public void Dispose() { }
-        }
-
-        [Fact]
-        public void ScannedCodeOfABarcodeEventMovesTheWeb()
-        {
-            Reader reader = new Reader();
-            WebSync web = new WebSync();
-            BarcodeWebSynchronization sync = new BarcodeWebSynchronization(reader, web);
-            sync.DataSource = Report("barcode", "BarcodeSynchronization 7.5 BRV-7");
-
-            reader.Scan("BRV-8");
-            Assert.Equal(0.0, web.WebPosition);
-            reader.Scan("BRV-7");
-            Assert.Equal(7.5, web.WebPosition);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using BRIVONOR.Lib.Report;
 using Xunit;
 
 namespace BRIVONOR.Tests
@@ -19,7 +18,8 @@ namespace BRIVONOR.Tests
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process process = Process.Start(start)) {
+            using (Process process = Process.Start(start))
+            {
                 output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return process.ExitCode;
@@ -31,7 +31,8 @@ namespace BRIVONOR.Tests
             ProcessStartInfo start = new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
-            using (Process process = Process.Start(start)) {
+            using (Process process = Process.Start(start))
+            {
                 string text = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return text;
@@ -121,15 +122,6 @@ namespace BRIVONOR.Tests
             string output;
             Assert.Equal(0, Run(out output, "/in=" + Path.Combine(folder, "shark_001.xml"), "/out=" + pdf));
             Assert.Contains("4321.00 m", PdfText(pdf));
-        }
-
-        [Fact]
-        public void CombinedFilterTellsWhetherAChildFiltersDefectiveRanges()
-        {
-            ReportEventFilter state = new ReportEventStateFilter(ReportEventState.Active, true);
-            ReportEventFilter ranges = new ReportEventTypeFilter(new List<int> { (int)ReportEventGroupType.DefectiveRange }, true);
-            Assert.False(new ReportEventCombinedFilter(new List<ReportEventFilter> { state }, true).FilterDefectiveRange());
-            Assert.True(new ReportEventCombinedFilter(new List<ReportEventFilter> { state, ranges }, true).FilterDefectiveRange());
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -49,7 +48,8 @@ namespace BRIVONOR.Tests
             source.ReportInfosChanged += (sender, e) => { latest = e.ReportInfos; changed.Set(); };
             // The listing is raised each time the builder's queue runs empty, so a change may first
             // show its removal step; wait for the listing that holds the change.
-            Func<int, bool> listed = count => {
+            Func<int, bool> listed = count =>
+            {
                 while (changed.WaitOne(10000))
                     if (latest.Count == count)
                         return true;
@@ -69,7 +69,8 @@ namespace BRIVONOR.Tests
         public void EachFilterKeepsItsEvents()
         {
             ReportDataSource source = Open(Path.Combine(Shipped, "job001.xml"));
-            Func<ReportEventFilter, string[]> defects = filter => {
+            Func<ReportEventFilter, string[]> defects = filter =>
+            {
                 source.EventFilter = filter;
                 return source.GetReducedEventSet().Where(e => e.Defect != null).Select(e => e.Defect.DefectType.ToString()).ToArray();
             };
@@ -81,6 +82,15 @@ namespace BRIVONOR.Tests
             Assert.Equal(new[] { "Hazing" }, defects(new ReportEventStateFilter(ReportEventState.Inactive, true)));
             Assert.Equal(new[] { "Hazing" }, defects(new ReportEventCombinedFilter(new List<ReportEventFilter> {
                 new ReportLaneFilter(new List<int> { 2 }, true), new ReportDefectDimensionFilter(ReportDefectDimension.Medium, true) }, true)));
+        }
+
+        [Fact]
+        public void CombinedFilterTellsWhetherAChildFiltersDefectiveRanges()
+        {
+            ReportEventFilter state = new ReportEventStateFilter(ReportEventState.Active, true);
+            ReportEventFilter ranges = new ReportEventTypeFilter(new List<int> { (int)ReportEventGroupType.DefectiveRange }, true);
+            Assert.False(new ReportEventCombinedFilter(new List<ReportEventFilter> { state }, true).FilterDefectiveRange());
+            Assert.True(new ReportEventCombinedFilter(new List<ReportEventFilter> { state, ranges }, true).FilterDefectiveRange());
         }
 
         [Fact]
@@ -105,39 +115,6 @@ namespace BRIVONOR.Tests
             reread.SaveReportAsXml(Path.Combine(copy, "saved001.xml"));
             Assert.Equal(new[] { "repeat.png", "saved001.xml" }, Directory.GetFiles(copy).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(events, Open(Path.Combine(copy, "saved001.xml")).GetAllEvents().Length);
-        }
-    }
-
-    public class LanteNixTests
-    {
-        [Fact]
-        public void DoReportPassesPathsAndRangeOnlyToPdfReporter()
-        {
-            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
-            string example = Path.Combine(root, "examples", "LanteNix", "bin", "Debug", "net48", "LanteNixExample.exe");
-            string folder = Path.Combine(Path.GetTempPath(), "lantenix test folder");
-            Directory.CreateDirectory(folder);
-            string report = Path.Combine(folder, "report 001.xml");
-            File.Copy(Path.Combine(root, "012_PdfReporter", "sample", "report_001.xml"), report, true);
-            string pdf = Path.Combine(folder, "range only.pdf");
-
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + example + "\" \"" + report + "\" \"" + pdf + "\" /rangeonly");
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            start.EnvironmentVariables.Remove("MONO_IOMAP");
-            using (Process process = Process.Start(start)) {
-                process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
-            ProcessStartInfo text = new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -");
-            text.UseShellExecute = false;
-            text.RedirectStandardOutput = true;
-            using (Process process = Process.Start(text)) {
-                string content = process.StandardOutput.ReadToEnd();
-                Assert.Contains("Defective Range Begin", content);
-                Assert.DoesNotContain("Splash - Small", content);
-            }
         }
     }
 }

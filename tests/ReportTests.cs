@@ -35,7 +35,8 @@ namespace BRIVONOR.Tests
 
             Assert.Equal(6, source.GetUnreducedEventSet().Count);
             ReportEventType[] types = source.GetReducedEventSet().Select(e => e.Type).ToArray();
-            Assert.Equal(new[] {
+            Assert.Equal(new[]
+            {
                 ReportEventType.ReportStart,
                 ReportEventType.DefectiveRangeBegin, ReportEventType.Defect, ReportEventType.DefectiveRangeEnd,
                 ReportEventType.DefectiveRangeBegin, ReportEventType.Defect, ReportEventType.DefectiveRangeEnd,

@@ -60,7 +60,8 @@ namespace BRIVONOR.Tests
             Assert.Equal("hello" + Environment.NewLine, sysInfo.ExecuteCommand("echo", "hello", 5000, true));
             Assert.Null(sysInfo.ExecuteCommand("sleep", "5", 200, false));
             Assert.Null(sysInfo.ExecuteCommand("false", "", 5000, true));
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\BRIVONOR-Test")) {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\BRIVONOR-Test"))
+            {
                 key.SetValue("ConfigFilePath", "/tmp/DHCP-Server-Config.xml");
                 key.Flush();
             }

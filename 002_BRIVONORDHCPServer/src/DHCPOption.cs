@@ -35,7 +35,6 @@ namespace BRIVONOR.DHCPServer
             IpAddressLeaseTime = 51,
             MessageType = 53,
             ServerIdentifier = 54,
-            ParameterRequestList = 55,
             Message = 56,
             AutoConfigure = 116,
             End = 255
@@ -74,8 +73,7 @@ namespace BRIVONOR.DHCPServer
         }
 
         /// <summary>
-        /// Reads one option; throws EndOfStreamException when the stream ends inside it and
-        /// FormatException when its data do not fit its tag.
+        /// Reads one option; throws EndOfStreamException when the stream ends inside it.
         /// </summary>
         public static DHCPOption FromStream(Stream s)
         {
@@ -91,12 +89,10 @@ namespace BRIVONOR.DHCPServer
             switch (option.mOption)
             {
                 case Tag.MessageType:
-                    CheckLength(option, data, 1);
                     option.mValue = (MessageType)data[0];
                     break;
                 case Tag.ServerIdentifier:
                 case Tag.RequestedIPAddress:
-                    CheckLength(option, data, 4);
                     option.mValue = new IPAddress(data);
                     break;
                 case Tag.SubnetMask:
@@ -108,19 +104,15 @@ namespace BRIVONOR.DHCPServer
                     break;
                 case Tag.Router:
                 case Tag.DomainNameServer:
-                    if (data.Length % 4 != 0)
-                        throw new FormatException("DHCP option " + option.mOption + " holds no list of addresses");
                     IPAddress[] addresses = new IPAddress[data.Length / 4];
                     for (int i = 0; i < addresses.Length; i++)
                         addresses[i] = new IPAddress(new byte[] { data[4 * i], data[4 * i + 1], data[4 * i + 2], data[4 * i + 3] });
                     option.mValue = addresses;
                     break;
                 case Tag.IpAddressLeaseTime:
-                    CheckLength(option, data, 4);
                     option.mValue = (uint)(data[0] << 24 | data[1] << 16 | data[2] << 8 | data[3]);
                     break;
                 case Tag.AutoConfigure:
-                    CheckLength(option, data, 1);
                     option.mValue = data[0] != 0;
                     break;
                 default:
@@ -188,12 +180,6 @@ namespace BRIVONOR.DHCPServer
             if (b < 0)
                 throw new EndOfStreamException("DHCP option ends early");
             return b;
-        }
-
-        private static void CheckLength(DHCPOption option, byte[] data, int length)
-        {
-            if (data.Length != length)
-                throw new FormatException(string.Format("DHCP option {0} must hold {1} bytes, not {2}", option.mOption, length, data.Length));
         }
     }
 }

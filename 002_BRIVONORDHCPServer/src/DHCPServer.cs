@@ -426,7 +426,7 @@ namespace BRIVONOR.DHCPServer
 							mServerSockets.Remove(socket);
 						}
 					}
-					catch (Exception e) when (e is IOException || e is SerializationException || e is FormatException || e is ArgumentException)
+					catch (Exception e) when (e is IOException || e is SerializationException || e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
 					{
 						// A datagram that is no DHCP message is dropped; the server goes on.
 						Log.WriteEntry(string.Format("Dropped a malformed datagram from {0} ({1})", endpoint, e.Message), Log.Severity.Warning);

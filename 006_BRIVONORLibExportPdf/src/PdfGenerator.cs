@@ -4107,8 +4107,8 @@ namespace BRIVONOR.Lib.Export.Pdf {
             List<string> textList          = new List<string>();
             List<double> heightList        = new List<double>();
 
-            // This sets MeasureTrailingSpaces on the caller's own format object, so the flag stays
-            // set after the call. With it on, a measured "word " includes the width of its space.
+            // The caller's format object is used as it is. PDFsharp measures trailing spaces, so a
+            // measured "word " includes the width of its space.
             foreach( string headingLine in headingRows ) {
                 string[] headings   = headingLine.Split( new string[] { " " }, StringSplitOptions.None );
 

@@ -28,8 +28,14 @@ namespace BRIVONOR.Lib.Report
 		/// </summary>
 		Large		= 4,
 
+		/// <summary>
+		/// A dimension the report names "Undefined"
+		/// </summary>
 		Undefined	= 8,
 
+		/// <summary>
+		/// A dimension the report names "Inside"
+		/// </summary>
 		Inside		= 16,
 
 		/// <summary>

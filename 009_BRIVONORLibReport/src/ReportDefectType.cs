@@ -47,7 +47,13 @@ namespace BRIVONOR.Lib.Report
         /// Streak/Hazing/Barcode...
         /// </summary>
         Spectral                = 0x0100,
+		/// <summary>
+		/// A break of the print pattern; shown with read and expected text, as a barcode
+		/// </summary>
 		PatternBreak			= 0x0200,
+		/// <summary>
+		/// A defect the report gives as an image only
+		/// </summary>
 		ImageOnly				= 0x0400,
 		/// <summary>
 		/// Unknown, not specified

@@ -28,6 +28,9 @@ namespace BRIVONOR.Lib.Report
 		/// Event that the rewinder acts on: an active one
 		/// </summary>
 		Set			= Active,
+		/// <summary>
+		/// Event that is no defect: PdfReporter marks the events of an excluded range so
+		/// </summary>
 		NoDefect	= 16
 	}
 }

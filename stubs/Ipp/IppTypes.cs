@@ -8,17 +8,13 @@ namespace BRIVONOR.ImageProcessing.Ipp
     public enum IppStatus
     {
         Ok = 0,
-        NullPtrErr = -8,
         SizeErr = -6,
-        BadArgErr = -5,
-        MemAllocErr = -9,
     }
 
     public enum IppiAxis
     {
         Horizontal,
         Vertical,
-        Both,
     }
 
     public enum IppiInterpolationType
@@ -37,16 +33,12 @@ namespace BRIVONOR.ImageProcessing.Ipp
     {
         ippAlgHintNone,
         Fast,
-        Accurate,
         Default = ippAlgHintNone,
     }
 
     public enum IppCmpOp
     {
         Less,
-        LessEq,
-        Eq,
-        GreaterEq,
         Greater,
     }
 

@@ -11,28 +11,28 @@ using System.Threading;
 
 namespace MccDaq
 {
-    public enum ErrorReporting { DontPrint, PrintWarnings, PrintFatal, PrintAll }
-    public enum ErrorHandling { DontStop, StopFatal, StopAll }
-    public enum CounterSource { TcPrevCtr, CtrInput1, CtrInput2, CtrInput3, CtrInput4, CtrInput5 }
-    public enum GateControl { NoGate, AhLTcPrevCtr, AhLNextGate, AhLPrevGate, AhLGate, AlLGate }
-    public enum CountEdge { PositiveEdge, NegativeEdge }
-    public enum OptionState { Disabled, Enabled }
-    public enum Reload { LoadReg, LoadAndHoldReg }
-    public enum RecycleMode { OneTime, Recycle }
-    public enum BCDMode { Disabled, Enabled }
-    public enum CountDirection { CountDown, CountUp }
-    public enum C9513OutputControl { AlwaysLow, HighPulseOnTc, TcToggled, DisconnectedOutput, LowPulseOnTc }
-    public enum DigitalPortType { AuxPort, FirstPortA, FirstPortB }
-    public enum DigitalPortDirection { DigitalIn, DigitalOut }
+    public enum ErrorReporting { DontPrint }
+    public enum ErrorHandling { DontStop }
+    public enum CounterSource { TcPrevCtr, CtrInput1, CtrInput2, CtrInput5 }
+    public enum GateControl { NoGate, AlLGate }
+    public enum CountEdge { PositiveEdge }
+    public enum OptionState { Disabled }
+    public enum Reload { LoadReg }
+    public enum RecycleMode { Recycle }
+    public enum BCDMode { Disabled }
+    public enum CountDirection { CountUp }
+    public enum C9513OutputControl { AlwaysLow }
+    public enum DigitalPortType { AuxPort, FirstPortA }
+    public enum DigitalPortDirection { DigitalOut }
     public enum DigitalLogicState { Low, High }
-    public enum CounterRegister { LoadReg1, LoadReg2, LoadReg3, LoadReg4, LoadReg5 }
+    public enum CounterRegister { LoadReg2, LoadReg3, LoadReg5 }
     public enum EventType { OnExternalInterrupt = 0x20, AllEventTypes = 0xffff }
 
     public delegate void EventCallback(int boardNum, EventType eventType, uint eventData, IntPtr userData);
 
     public class ErrorInfo
     {
-        public enum ErrorCode { NoErrors = 0, BadBoard = 1, BadCounter = 40, BadPortNum = 3 }
+        public enum ErrorCode { NoErrors = 0, BadBoard = 1, BadCounter = 40 }
 
         public ErrorInfo(ErrorCode value, string message)
         {

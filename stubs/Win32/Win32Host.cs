@@ -546,31 +546,16 @@ namespace BRIVONOR.Win32.Host
             return n;
         }
 
-        /// <summary>A value of the file, else the default; with no key, the section's keys, and
-        /// with no section, the sections' names, each ended by a NUL.</summary>
+        /// <summary>A value of the file, else the default.</summary>
         public static int GetPrivateProfileString(IntPtr section, IntPtr key, IntPtr def, IntPtr buffer, int size, IntPtr file)
         {
-            var sections = ReadIni(Marshal.PtrToStringAnsi(file));
-            if (section == IntPtr.Zero || key == IntPtr.Zero) {
-                StringBuilder names = new StringBuilder();
-                if (section == IntPtr.Zero)
-                    foreach (var s in sections) names.Append(s.Key).Append('\0');
-                else
-                    foreach (var k in Section(sections, Marshal.PtrToStringAnsi(section)) ?? new List<KeyValuePair<string, string>>())
-                        names.Append(k.Key).Append('\0');
-                names.Append('\0');
-                byte[] bytes = Encoding.Default.GetBytes(names.ToString());
-                int n = Math.Min(bytes.Length, size);
-                Marshal.Copy(bytes, 0, buffer, n);
-                return Math.Max(0, n - 2);
-            }
-            var entries = Section(sections, Marshal.PtrToStringAnsi(section));
+            var entries = Section(ReadIni(Marshal.PtrToStringAnsi(file)), Marshal.PtrToStringAnsi(section));
             string name = Marshal.PtrToStringAnsi(key);
             if (entries != null)
                 foreach (var entry in entries)
                     if (string.Equals(entry.Key, name, StringComparison.OrdinalIgnoreCase))
                         return WriteString(entry.Value, buffer, size);
-            return WriteString(def == IntPtr.Zero ? "" : Marshal.PtrToStringAnsi(def), buffer, size);
+            return WriteString(Marshal.PtrToStringAnsi(def), buffer, size);
         }
 
         /// <summary>The section's lines "key=value", each ended by a NUL, and a NUL after the last.</summary>
@@ -588,30 +573,23 @@ namespace BRIVONOR.Win32.Host
             return Math.Max(0, n - 1);
         }
 
-        /// <summary>Writes a value; a null value removes the key, a null key the section.</summary>
+        /// <summary>Writes a value.</summary>
         public static int WritePrivateProfileString(IntPtr section, IntPtr key, IntPtr value, IntPtr file)
         {
             string path = Marshal.PtrToStringAnsi(file);
             var sections = ReadIni(path);
             string sectionName = Marshal.PtrToStringAnsi(section);
             var entries = Section(sections, sectionName);
-            if (key == IntPtr.Zero) {
-                sections.RemoveAll(s => string.Equals(s.Key, sectionName, StringComparison.OrdinalIgnoreCase));
-            } else {
-                if (entries == null) {
-                    entries = new List<KeyValuePair<string, string>>();
-                    sections.Add(new KeyValuePair<string, List<KeyValuePair<string, string>>>(sectionName, entries));
-                }
-                string name = Marshal.PtrToStringAnsi(key);
-                int at = entries.FindIndex(e => string.Equals(e.Key, name, StringComparison.OrdinalIgnoreCase));
-                if (value == IntPtr.Zero) {
-                    if (at >= 0) entries.RemoveAt(at);
-                } else if (at >= 0) {
-                    entries[at] = new KeyValuePair<string, string>(entries[at].Key, Marshal.PtrToStringAnsi(value));
-                } else {
-                    entries.Add(new KeyValuePair<string, string>(name, Marshal.PtrToStringAnsi(value)));
-                }
+            if (entries == null) {
+                entries = new List<KeyValuePair<string, string>>();
+                sections.Add(new KeyValuePair<string, List<KeyValuePair<string, string>>>(sectionName, entries));
             }
+            string name = Marshal.PtrToStringAnsi(key);
+            int at = entries.FindIndex(e => string.Equals(e.Key, name, StringComparison.OrdinalIgnoreCase));
+            if (at >= 0)
+                entries[at] = new KeyValuePair<string, string>(entries[at].Key, Marshal.PtrToStringAnsi(value));
+            else
+                entries.Add(new KeyValuePair<string, string>(name, Marshal.PtrToStringAnsi(value)));
             StringBuilder text = new StringBuilder();
             foreach (var s in sections) {
                 text.Append('[').Append(s.Key).Append("]\r\n");

@@ -17,7 +17,8 @@ namespace BRIVONOR.Lib.Collections
 
         public void Enqueue(T item)
         {
-            lock (mQueue) {
+            lock (mQueue)
+            {
                 mQueue.Enqueue(item);
                 Monitor.PulseAll(mQueue);
             }
@@ -25,8 +26,10 @@ namespace BRIVONOR.Lib.Collections
 
         public T Dequeue()
         {
-            lock (mQueue) {
-                while (mQueue.Count == 0) {
+            lock (mQueue)
+            {
+                while (mQueue.Count == 0)
+                {
                     Monitor.Wait(mQueue);
                 }
                 return mQueue.Dequeue();

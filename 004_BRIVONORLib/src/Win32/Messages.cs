@@ -59,18 +59,6 @@ namespace BRIVONOR.Lib.Win32
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    public struct WINDOWPOS
-    {
-        public IntPtr hwnd;
-        public IntPtr hwndInsertAfter;
-        public int x;
-        public int y;
-        public int cx;
-        public int cy;
-        public uint flags;
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
     public struct NCCALCSIZE_PARAMS
     {
         public RECT r1;

@@ -9,15 +9,10 @@ namespace BRIVONOR.Lib.Basic.Logging
     }
 
     /// <summary>
-    /// Hands out one writer per class; every writer writes to the same log.
+    /// Hands out one writer per class; every writer writes to the standard error stream.
     /// </summary>
     public static class LogSource
     {
-        /// <summary>
-        /// Where the log lines go; the standard error stream unless a program sets another.
-        /// </summary>
-        public static TextWriter Output = Console.Error;
-
         public static LogWriter GetWriter(Type source)
         {
             return new LogWriter(source.Name);
@@ -39,8 +34,9 @@ namespace BRIVONOR.Lib.Basic.Logging
         public void Write(LogLevel level, string format, params object[] args)
         {
             string message = args.Length == 0 ? format : string.Format(format, args);
-            TextWriter output = LogSource.Output;
-            lock (output) {
+            TextWriter output = Console.Error;
+            lock (output)
+            {
                 output.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1} [{2}] {3}", DateTime.Now, level, mSource, message);
                 output.Flush();
             }

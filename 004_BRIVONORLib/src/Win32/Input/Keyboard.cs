@@ -74,7 +74,8 @@ namespace BRIVONOR.Lib.Win32.Input
         /// </summary>
         public VK GetVirtualKeyByScanCode(uint scanCode, bool shift)
         {
-            if (!shift && Keyboard.IsKeyToggled(VK.NumLock)) {
+            if (!shift && Keyboard.IsKeyToggled(VK.NumLock))
+            {
                 int digit = Array.IndexOf(sNumPadScanCodes, scanCode);
                 if (digit >= 0)
                     return (VK)((int)VK.NumPad0 + digit);
@@ -98,7 +99,8 @@ namespace BRIVONOR.Lib.Win32.Input
                 state[(int)VK.NumLock] = 0x01;
             if ((modifiers & KeyModifier.Alt) != 0)
                 state[0x12] = 0x80;                     // VK_MENU
-            if ((modifiers & KeyModifier.RightAlt) != 0) {
+            if ((modifiers & KeyModifier.RightAlt) != 0)
+            {
                 // Alt Gr is Ctrl and Alt together.
                 state[0x11] = 0x80;                     // VK_CONTROL
                 state[0x12] = 0x80;                     // VK_MENU
@@ -107,7 +109,8 @@ namespace BRIVONOR.Lib.Win32.Input
             uint scanCode = MapVirtualKeyEx((uint)key, MAPVK_VK_TO_VSC, mHkl);
             StringBuilder text = new StringBuilder(8);
             int count = ToUnicodeEx((uint)key, scanCode, state, text, text.Capacity, 0, mHkl);
-            if (count < 0) {
+            if (count < 0)
+            {
                 // A dead key: its own character is shown, and a second call clears the
                 // pending accent from the layout's state.
                 string dead = text.ToString(0, 1);

@@ -25,6 +25,20 @@ namespace BRIVONOR.Smt.Server
 		void	Initialize()
 		{
 		}
+
+		void DestroyTransfer()
+		{
+			if (mXfer != null)
+			{
+				Module1.SapTransferDestroy(mXfer);
+				mXfer = null;
+			}
+			if (mBuffer != null)
+			{
+				Module1.SapBufferDestroy(mBuffer);
+				mBuffer = null;
+			}
+		}
 		#endregion
 
 		#region public method
@@ -86,20 +100,6 @@ namespace BRIVONOR.Smt.Server
 			}
 			System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)mConfigFile);
 			mConfigFile = null;
-		}
-
-		void DestroyTransfer()
-		{
-			if (mXfer != null)
-			{
-				Module1.SapTransferDestroy(mXfer);
-				mXfer = null;
-			}
-			if (mBuffer != null)
-			{
-				Module1.SapBufferDestroy(mBuffer);
-				mBuffer = null;
-			}
 		}
 
 		/// <summary>

@@ -13,8 +13,11 @@ namespace BRIVONOR.Smt.Server
 	/// </summary>
 	public class SysInfo : MarshalByRefObject
 	{
+		#region member variables
 		string mName;
+		#endregion
 
+		#region public method
 		public virtual string Name { set { mName = value; } get { return mName; } }
 
 		/// <summary>The objects a WQL query returns, with all their properties.</summary>
@@ -77,5 +80,6 @@ namespace BRIVONOR.Smt.Server
 			object data = Registry.GetValue(key, value, null);
 			return data == null ? "" : data.ToString();
 		}
+		#endregion
 	}
 }

@@ -13,16 +13,51 @@ namespace BRIVONOR.Smt.Server
 	[Serializable]
 	public class WmiObject
 	{
-		readonly Dictionary<string, object> mProperties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-		readonly string mPath;
-
+		#region constructors
 		public WmiObject(ManagementBaseObject source)
 		{
 			foreach (PropertyData property in source.Properties)
 				mProperties[property.Name] = property.Value;
 			mPath = Convert.ToString(source.GetPropertyValue("__PATH"));
 		}
+		#endregion
 
+		#region member variables
+		readonly Dictionary<string, object> mProperties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+		readonly string mPath;
+
+		const uint GENERIC_READ = 0x80000000, FILE_SHARE_READ = 1, FILE_SHARE_WRITE = 2, OPEN_EXISTING = 3;
+		const uint IOCTL_DISK_GET_CACHE_INFORMATION = 0x000740D4;
+		#endregion
+
+		#region private method
+		[StructLayout(LayoutKind.Sequential)]
+		struct DISK_CACHE_INFORMATION
+		{
+			public byte ParametersSavable;
+			public byte ReadCacheEnabled;
+			public byte WriteCacheEnabled;
+			public int ReadRetentionPriority;
+			public int WriteRetentionPriority;
+			public short DisablePrefetchTransferLength;
+			public byte PrefetchScalar;
+			public short Minimum;
+			public short Maximum;
+			public short MaximumBlocks;
+		}
+
+		[DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+		static extern IntPtr CreateFile(string name, uint access, uint share, IntPtr security, uint creation, uint flags, IntPtr template);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		static extern bool DeviceIoControl(IntPtr device, uint code, IntPtr input, int inputSize,
+			out DISK_CACHE_INFORMATION output, int outputSize, out int returned, IntPtr overlapped);
+
+		[DllImport("kernel32.dll")]
+		static extern bool CloseHandle(IntPtr handle);
+		#endregion
+
+		#region public method
 		/// <summary>A property's value, null when the object has no such property.</summary>
 		public object this[string name]
 		{
@@ -58,34 +93,6 @@ namespace BRIVONOR.Smt.Server
 			free = Convert.ToDouble(this["FreeSpace"]) / (1024.0 * 1024.0 * 1024.0);
 		}
 
-		const uint GENERIC_READ = 0x80000000, FILE_SHARE_READ = 1, FILE_SHARE_WRITE = 2, OPEN_EXISTING = 3;
-		const uint IOCTL_DISK_GET_CACHE_INFORMATION = 0x000740D4;
-
-		[StructLayout(LayoutKind.Sequential)]
-		struct DISK_CACHE_INFORMATION
-		{
-			public byte ParametersSavable;
-			public byte ReadCacheEnabled;
-			public byte WriteCacheEnabled;
-			public int ReadRetentionPriority;
-			public int WriteRetentionPriority;
-			public short DisablePrefetchTransferLength;
-			public byte PrefetchScalar;
-			public short Minimum;
-			public short Maximum;
-			public short MaximumBlocks;
-		}
-
-		[DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-		static extern IntPtr CreateFile(string name, uint access, uint share, IntPtr security, uint creation, uint flags, IntPtr template);
-
-		[DllImport("kernel32.dll", SetLastError = true)]
-		static extern bool DeviceIoControl(IntPtr device, uint code, IntPtr input, int inputSize,
-			out DISK_CACHE_INFORMATION output, int outputSize, out int returned, IntPtr overlapped);
-
-		[DllImport("kernel32.dll")]
-		static extern bool CloseHandle(IntPtr handle);
-
 		/// <summary>Whether the write cache of this disk drive (a Win32_DiskDrive, named by its
 		/// DeviceID) is on.</summary>
 		public bool IsWriteCacheEnabled()
@@ -106,5 +113,6 @@ namespace BRIVONOR.Smt.Server
 				CloseHandle(device);
 			}
 		}
+		#endregion
 	}
 }
