@@ -31,6 +31,7 @@ namespace BRIVONOR.Tests
             Assert.Equal(new[] { "127.0.0.2", "pco.exe", "work", "3", "4096" }, reader.GetPcoConfig("PcoConfig", 0));
             reader.GetTagValue("Missing", ref valid);
             Assert.Equal(0, valid);
+            Assert.Null(reader.GetSovrapLen("Missing"));
         }
     }
 }

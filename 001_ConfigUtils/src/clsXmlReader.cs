@@ -86,7 +86,7 @@ namespace ConfigUtils
 
         /// <summary>
         /// Always returns two values (PCO_1-2 and PCO_2-3); a missing child leaves 0. If the tag is
-        /// absent, n is null and the loop throws.
+        /// absent, null is returned.
         /// </summary>
         public double[] GetSovrapLen(string name)
         {
@@ -97,6 +97,10 @@ namespace ConfigUtils
 
             //Gets tag 
             System.Xml.XmlNode n = m_doc.GetElementsByTagName(name).Item(0);
+
+            if (n == null)
+                return null;
+
             double[] val = new double[2];
 
             int i = 0;
