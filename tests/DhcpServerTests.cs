@@ -107,6 +107,10 @@ namespace BRIVONOR.Tests
             SerializationException unknown = Assert.Throws<SerializationException>(() =>
                 conf.Load(WriteConfig("dhcp-behaviour", "<Behaviour>Sometimes</Behaviour>\n")));
             Assert.Contains("Invalid behaviour flag", unknown.Message);
+
+            // LeaseDuration is optional like the other server settings.
+            conf.Load(WriteConfig("dhcp-no-lease", "<Interface>10.77.0.1</Interface>\n"));
+            new DHCPServer.DHCPServer().Configure(conf);
         }
     }
 }

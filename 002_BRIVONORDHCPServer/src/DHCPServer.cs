@@ -414,8 +414,10 @@ namespace BRIVONOR.DHCPServer
 
 						lock (mServerSockets)
 						{
+							socket.Close();
 							mServerSockets.Remove(socket);
 						}
+						mInitSockets = true;
 					}
 					catch (ObjectDisposedException)
 					{
@@ -1543,7 +1545,7 @@ namespace BRIVONOR.DHCPServer
 				mMinimumLeaseDuration = new TimeSpan(0, 15, 0);
 
 				// lease duration
-				TimeSpan duration = (TimeSpan)conf[Cfg.LeaseDuration];
+				TimeSpan duration = (conf[Cfg.LeaseDuration] != null) ? (TimeSpan)conf[Cfg.LeaseDuration] : TimeSpan.Zero;
 				if (duration.CompareTo(mMinimumLeaseDuration) < 0)
 					mLeaseDuration = mMinimumLeaseDuration;
 				else
