@@ -44,6 +44,8 @@ namespace BRIVONOR.ImageProcessing
         GC.SuppressFinalize (this);
         throw new OutOfMemoryException ("Could not allocate pixel buffers.");
       }
+      for (int i = 0; i < 6; i++)
+        mLineOrigins[i] = null;
     }
 
     public BrivonorImage (int sizeX, int sizeY, PixelType type, int planes) : this()
