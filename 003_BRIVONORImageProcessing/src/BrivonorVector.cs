@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Drawing;
 
 using BRIVONOR.ImageProcessing.Ipp;
@@ -287,7 +288,8 @@ namespace BRIVONOR.ImageProcessing
           float val;
           // Lines that are too short or not numeric in the chosen column are skipped without an
           // error, so the result can be shorter than the line count.
-          if (parts.Length > column  &&  float.TryParse (parts[column], out val))
+          if (parts.Length > column  &&  float.TryParse (parts[column], NumberStyles.Float,
+                                                         CultureInfo.InvariantCulture, out val))
             buf.Add (val);
         }
       }
