@@ -346,7 +346,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 		{
 		    var size = ClientRectangle;
 		    var outBrush = Gdi.CreateSolidBrush(ColorTranslator.ToWin32(BackColor));
-			Gdi.SelectObject(dc, outBrush);
+			var oldBrush = Gdi.SelectObject(dc, outBrush);
 
 			// Draw screen area outside of image
 			if (outRoi.Top > 0)
@@ -360,6 +360,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 			    Gdi.PatBlt(dc, outRoi.Right, outRoi.Top,
 				    size.Right - outRoi.Right, outRoi.Height, Gdi.TernaryROP.PATCOPY);
 
+			Gdi.SelectObject(dc, oldBrush);
 			Gdi.DeleteObject(outBrush);
 		}
 
@@ -502,8 +503,12 @@ namespace BRIVONOR.ImageProcessing.Controls
 		protected override void OnResize (EventArgs e)
 		{
 			mResizeRequired = true;
-			// Re-applies the zoom setter so the minimum-zoom clamp follows the new client size.
-			Zoom = Zoom;	// Zoom-Skalierung überprüfen
+			// Re-applies the minimum-zoom clamp so it follows the new client size.
+			if (!mNavigationOutOfSource)
+			{
+				mZoom = Math.Max(mZoom, MinZoomWithoutBorder);	// Zoom-Skalierung überprüfen
+				KeepNavigationInSource();
+			}
 			base.OnResize(e);
 		}
 
