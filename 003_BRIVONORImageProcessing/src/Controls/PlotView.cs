@@ -170,7 +170,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 			{
 				mMinValue = value;
 				// Keeps MaxValue strictly above MinValue so the value scale never divides by zero.
-				mMaxValue = (float)Math.Max(mMaxValue, mMinValue + 1e-20);
+				mMaxValue = Math.Max(mMaxValue, NextFloatUp(mMinValue));
 				Invalidate();
 			}
 		}
@@ -185,7 +185,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 			{
 				mMaxValue = value;
 				// Keeps MinValue strictly below MaxValue, mirroring the MinValue setter.
-				mMinValue = (float)Math.Min(mMinValue, mMaxValue - 1e-20);
+				mMinValue = Math.Min(mMinValue, -NextFloatUp(-mMaxValue));
 				Invalidate();
 			}
 		}
@@ -372,6 +372,17 @@ namespace BRIVONOR.ImageProcessing.Controls
 			gfx.DrawImageUnscaled(Properties.Resources.PlotZoomIn, x, y); x += mButtonSize;
 			gfx.DrawImageUnscaled(Properties.Resources.PlotZoomOut, x, y); x += mButtonSize;
 			gfx.DrawImageUnscaled(Properties.Resources.PlotZoomFit, x, y);
+		}
+
+		private static float NextFloatUp(float v)
+		{
+			if (float.IsNaN(v) || float.IsPositiveInfinity(v))
+				return v;
+			if (v == 0)
+				return float.Epsilon;
+			int bits = BitConverter.ToInt32(BitConverter.GetBytes(v), 0);
+			bits += v > 0 ? 1 : -1;
+			return BitConverter.ToSingle(BitConverter.GetBytes(bits), 0);
 		}
 
 		private unsafe PointF[] ComputeVectorPoints(BrivonorVector src)
@@ -613,6 +624,15 @@ namespace BRIVONOR.ImageProcessing.Controls
 					continue;
 				float curMin, curMax;
 				Vec.MinMax(vec, out curMin, out curMax);
+				float vecScale = vec.ViewAttributes.Scale;
+				curMin *= vecScale;
+				curMax *= vecScale;
+				if (curMin > curMax)
+				{
+					float tmp = curMin;
+					curMin = curMax;
+					curMax = tmp;
+				}
 				if (curMin < min)
 					min = curMin;
 				if (curMax > max)
@@ -622,7 +642,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 			if (min > max)
 				return;
 			mMinValue = min;
-			mMaxValue = max;
+			mMaxValue = Math.Max(max, NextFloatUp(min));
 			Invalidate();
 			OnPositionChanged();
 		}
@@ -666,7 +686,7 @@ namespace BRIVONOR.ImageProcessing.Controls
 				srcPos += mSrcCenter;
 			// value in vector coordinates
 			float scrFactor = (scrHeight - 1) / (MaxValue - MinValue) * attr.Scale;
-			float srcVal = scrVal / scrFactor + MinValue;
+			float srcVal = scrVal / scrFactor + MinValue / attr.Scale;
 
 			return new PointF(srcPos, srcVal);
 		}
