@@ -66,16 +66,17 @@ namespace BRIVONOR.ImageProcessing
 			{
 				return array;
 			}
-			// The result is one element shorter, which holds when elem occurs exactly once.
-			var res = new T[array.Length - 1];
+			// The result holds every element except the occurrences of elem.
+			var res = new T[array.Length];
 			int i = 0;
 			foreach (T item in array)
 			{
-				if (!item.Equals(elem))
+				if (!Equals(item, elem))
 				{
 					res[i++] = item;
 				}
 			}
+			Array.Resize(ref res, i);
 			return res;
 		}
 	}
