@@ -73,8 +73,11 @@ namespace BRIVONOR.ImageProcessing
 			using (new BrivonorVector.Operation(ref src, dst, true))
 			{
 				Ipp.ipps.MinMax_32f(src.Data, src.Length, &min, &max);
-				// The second argument is the divisor max - min; for a constant vector it is zero.
-				Ipp.ipps.Normalize_32f(src.Data, dst.Data, dst.Length, min, max - min);  // y = (x - min) / (max - min);
+				// The second argument is the divisor max - min; for a constant vector it is zero and
+				// is replaced by 1, so every element becomes 0.
+				float range = max - min;
+				if (range == 0f) range = 1f;
+				Ipp.ipps.Normalize_32f(src.Data, dst.Data, dst.Length, min, range);  // y = (x - min) / (max - min);
 			}
 		}
 
