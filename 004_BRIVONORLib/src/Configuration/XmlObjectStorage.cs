@@ -170,7 +170,9 @@ namespace BRIVONOR.Lib.Configuration
             }
             for (int i = 0; i < list.Count; i++)
             {
-                // A null list element throws here.
+                // Null list elements are skipped.
+                if (list[i] == null)
+                    continue;
                 Type type = list[i].GetType();
                 string name = elemType.Namespace == type.Namespace ? type.Name : type.FullName;
                 XmlNode newNode = node.OwnerDocument.CreateElement(name);
@@ -272,6 +274,8 @@ namespace BRIVONOR.Lib.Configuration
                         {
                             propType = SearchType(typeNode.InnerText, propType,
                                 typeNode);
+                            if (oldProp != null && !propType.IsInstanceOfType(oldProp))
+                                oldProp = null;
                         }
                         // LoadPrimitive returns null for non-primitive types, which routes the
                         // node to the list and then the object loader.
