@@ -82,14 +82,14 @@ namespace BRIVONOR.Lib.Xml
         {
             if (NodeType != XmlNodeType.Element)
                 return false;
-            // Reaching the start depth again means the element's end tag was hit without finding a
-            // child element.
+            // Reaching the start depth again (or a shallower one) means the element's end was hit
+            // without finding a child element.
             int level = Depth;
             while (Read())
             {
                 if (Depth > level && NodeType == XmlNodeType.Element)
                     return true;
-                else if (Depth == level)
+                else if (Depth <= level)
                     break;
             }
             return false;
