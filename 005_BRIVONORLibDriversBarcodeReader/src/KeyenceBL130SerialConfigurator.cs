@@ -199,7 +199,7 @@ namespace BRIVONOR.Lib.Drivers.BarcodeReader
 				writer.WriteAttributeString("port", serialPort.PortName);
 				double readTimeout = serialPort.ReadTimeout;
 				// A negative timeout (e.g. SerialPort.InfiniteTimeout, -1) is written unscaled, so
-				// it reads back as -1 s and becomes -1000 ms.
+				// it reads back as -1 s, which Apply treats as an infinite timeout.
 				if (serialPort.ReadTimeout >= 0)
 					readTimeout = serialPort.ReadTimeout/1000.0;
 				writer.WriteElementString("ReadTimeout", readTimeout.ToString(CultureInfo.InvariantCulture));
@@ -234,7 +234,7 @@ namespace BRIVONOR.Lib.Drivers.BarcodeReader
 			// Set serial port name and chose some general defaults:
 			serialPort.PortName = portName;
 			// Milliseconds, e.g. 0.5 s -> 500.
-			serialPort.ReadTimeout = (int)(readTimeout*1000);
+			serialPort.ReadTimeout = readTimeout < 0 ? SerialPort.InfiniteTimeout : (int)(readTimeout*1000);
 			serialPort.NewLine = "\r";	// This seems to be the only way to set this for Keyence.
 
 			// Adopt the current configuration of the Keyence scanner:
@@ -363,6 +363,7 @@ namespace BRIVONOR.Lib.Drivers.BarcodeReader
 
 				// Discard all pending input bytes in serial port:
 				serialPort.DiscardInBuffer();
+				mSerialPortResponse.Reset();
 				// Send "lock" command to scanner:
 				// Sometimes the command is not received by BL130, so it is sent twice.
 				serialPort.WriteLine("RLOCK");
