@@ -54,7 +54,13 @@ namespace BRIVONOR.Lib.Gui.ApplicationCore
             // An update with no MarkChanged calls raises no event; the flags are kept until the
             // next BeginUpdate.
             if(mChangedGroups != 0)
-                OnStateChanged(CreateEventArgs());
+            {
+                StateChangedEventArgs<T> e = CreateEventArgs();
+
+                // reset the changed groups because they are handled by this event
+                mChangedGroups = 0;
+                OnStateChanged(e);
+            }
         }
 
         // events
