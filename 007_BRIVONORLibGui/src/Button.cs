@@ -206,6 +206,7 @@ namespace BRIVONOR.Lib.Gui {
 		/// <param name="e">A <see cref="System.Windows.Forms.MouseEventArgs"/> that
 		/// contains event data.</param>
 		protected override void OnMouseDown(MouseEventArgs e) {
+			base.OnMouseDown(e);
 			if (e.Button == MouseButtons.Left) {
 				// Transparent status.
 				if (mButtonPainter.GetPixelAt(e.Location).A == 0 &&
@@ -270,6 +271,7 @@ namespace BRIVONOR.Lib.Gui {
 		/// <param name="e">A <see cref="System.Windows.Forms.MouseEventArgs"/>
 		/// that contains event data.</param>
 		protected override void OnMouseUp(MouseEventArgs e) {
+			base.OnMouseUp(e);
 			// Click doesn't seem to happen when pressing a button, dragging out,
 			// and then releasing. So handle the mouse-up event and fire the
 			// click event ourselves if it seems appropriate.
@@ -321,6 +323,7 @@ namespace BRIVONOR.Lib.Gui {
 		/// <param name="e">A <see cref="System.Windows.Forms.MouseEventArgs"/>
 		/// that contains event data.</param>
 		protected override void OnMouseMove(MouseEventArgs e) {
+			base.OnMouseMove(e);
 			// Leaving the client area pauses the timer and draws the button up, but mDragging
 			// stays set, so moving back over the button draws it down again.
 			if (!ClientRectangle.Contains(e.Location)) { // Mouse not over button.
