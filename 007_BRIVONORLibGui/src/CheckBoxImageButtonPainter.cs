@@ -71,6 +71,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mBoxBackColor != value) {
 					mBoxBackColor = value;
+					mRebuildImages = true;
 
 					// Update
 					if (mButton != null) mButton.Invalidate();
@@ -87,6 +88,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mBoxBorderColor != value) {
 					mBoxBorderColor = value;
+					mRebuildImages = true;
 
 					// Update
 					if (mButton != null) mButton.Invalidate();
@@ -103,6 +105,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mBoxBorderWidth != value) {
 					mBoxBorderWidth = value;
+					mRebuildImages = true;
 
 					// Update
 					if (mButton != null) mButton.Invalidate();

@@ -39,11 +39,10 @@ namespace BRIVONOR.Lib.Gui {
 			get {
 				return mShadowToButtonOffsetX;
 			}
-			// The property setters do not set mRebuildImages, so changes show only after something
-			// else flags a rebuild.
 			set {
 				if (mShadowToButtonOffsetX != value) {
 					mShadowToButtonOffsetX = value;
+					mRebuildImages = true;
 				}
 			}
 		}
@@ -55,6 +54,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mShadowToButtonOffsetY != value) {
 					mShadowToButtonOffsetY = value;
+					mRebuildImages = true;
 				}
 			}
 		}
@@ -66,6 +66,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mCheckedDotScaleFactor != value) {
 					mCheckedDotScaleFactor = value;
+					mRebuildImages = true;
 				}
 			}
 		}
@@ -77,6 +78,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mCheckedDotColor != value) {
 					mCheckedDotColor = value;
+					mRebuildImages = true;
 				}
 			}
 		}
@@ -88,6 +90,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mShadowColor != value) {
 					mShadowColor = value;
+					mRebuildImages = true;
 				}
 			}
 		}
@@ -99,6 +102,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mSurfaceColor != value) {
 					mSurfaceColor = value;
+					mRebuildImages = true;
 				}
 			}
 		}
@@ -110,6 +114,7 @@ namespace BRIVONOR.Lib.Gui {
 			set {
 				if (mDisabledStateTransparencyFactor != value) {
 					mDisabledStateTransparencyFactor = value;
+					mRebuildImages = true;
 				}
 			}
 		}
