@@ -342,8 +342,8 @@ namespace BRIVONOR.Lib.Gui
 		protected void DisposeChildControls()
 		{
 			// Disposes every child control, including ones not added through AddBlock.
-			foreach (Control ctrl in Controls) {
-				ctrl.Dispose();
+			for (int i = Controls.Count - 1; i >= 0; i--) {
+				Controls[i].Dispose();
 			}
 			if (ChildBlock != null) {
 				// Detaches the root block so it no longer points to this control as its parent.
