@@ -856,7 +856,7 @@ namespace BRIVONOR.Lib.Gui {
 			// window DC are all released before returning.
 			IntPtr mdc = Gdi32.CreateCompatibleDC(hdc);
 			IntPtr hbitmap = Gdi32.CreateCompatibleBitmap(hdc, wr.Width, wr.Height);
-			Gdi32.SelectObject(mdc, hbitmap);
+			IntPtr holdbitmap = Gdi32.SelectObject(mdc, hbitmap);
 			// The current window contents are copied into the bitmap first, so pixels that
 			// OnNcPaint does not touch keep their old values.
 			Gdi32.BitBlt(mdc, 0, 0, wr.Width, wr.Height, hdc, 0, 0, TernaryRasterOperations.SRCCOPY);
@@ -875,6 +875,7 @@ namespace BRIVONOR.Lib.Gui {
 			}
 
 			Gdi32.BitBlt(hdc, 0, 0, wr.Width, wr.Height, mdc, 0, 0, TernaryRasterOperations.SRCCOPY);
+			Gdi32.SelectObject(mdc, holdbitmap);
 			Gdi32.DeleteObject(hbitmap);
 			Gdi32.DeleteDC(mdc);
 
