@@ -749,7 +749,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 					break;
 				// Ctrl and Shift act as sticky latches. The first click sends key-down and holds
 				// it; the second click sends key-up. Latching one side releases the other side's
-				// latch in the UI, but sends no key-up for it.
+				// latch and sends its key-up.
 				case VK.LControlKey:
 					if (!fromKeyboard)
 					{
@@ -766,6 +766,10 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 							SpecialKeyInfo rski = GetSpecialKeyInfo(VK.RControlKey);
 							if (rski != null)
 							{
+								if (rski.Pressed)
+								{
+									User32.keybd_event(rski.KeyCode, 0, KeyEventF.KeyUp, 0);
+								}
 								rski.Pressed = false;
 							}
 							foreach (Key key in GetKeys(VK.RControlKey))
@@ -792,6 +796,10 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 							SpecialKeyInfo rski = GetSpecialKeyInfo(VK.LControlKey);
 							if (rski != null)
 							{
+								if (rski.Pressed)
+								{
+									User32.keybd_event(rski.KeyCode, 0, KeyEventF.KeyUp, 0);
+								}
 								rski.Pressed = false;
 							}
 							foreach (Key key in GetKeys(VK.LControlKey))
@@ -818,6 +826,10 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 							SpecialKeyInfo rski = GetSpecialKeyInfo(VK.RShiftKey);
 							if (rski != null)
 							{
+								if (rski.Pressed)
+								{
+									User32.keybd_event(rski.KeyCode, 0, KeyEventF.KeyUp, 0);
+								}
 								rski.Pressed = false;
 							}
 							foreach (Key key in GetKeys(VK.RShiftKey))
@@ -844,6 +856,10 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 							SpecialKeyInfo rski = GetSpecialKeyInfo(VK.LShiftKey);
 							if (rski != null)
 							{
+								if (rski.Pressed)
+								{
+									User32.keybd_event(rski.KeyCode, 0, KeyEventF.KeyUp, 0);
+								}
 								rski.Pressed = false;
 							}
 							foreach (Key key in GetKeys(VK.LShiftKey))
@@ -1024,9 +1040,11 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 				switch (ctrlKey.ControlKey)
 				{
 					case ControlKey.Clear:
-						// This assumes the layout defines an input field. Without one,
-						// mInputFieldCtrl is null here.
-						mInputFieldCtrl.Text = "";
+						// Without an input field in the layout, mInputFieldCtrl is null here.
+						if (mInputFieldCtrl != null)
+						{
+							mInputFieldCtrl.Text = "";
+						}
 						break;
 					case ControlKey.Accept:
 						OnGotCloseRequest(new GotCloseRequestEventArgs(KeyboardCloseReason.Accepted));
@@ -1083,7 +1101,7 @@ namespace BRIVONOR.Lib.Gui.Forms.OnScreenKeyboard
 						SpecialKeyInfo ski = GetSpecialKeyInfo(commonKey.KeyCode);
 						if (ski == null)
 						{
-							User32.keybd_event(commonKey.KeyCode, 0, KeyEventF.None, 0);
+							User32.keybd_event(commonKey.KeyCode, 0, KeyEventF.KeyUp, 0);
 						}
 					}
 				}
