@@ -203,6 +203,7 @@ namespace BRIVONOR.Lib.Gui.Frames
 			// The page takes the full variable height of the frame.
 			this.mActivePage.VariableHeight = 1f;
 			this.mActivePage.Visible = true;
+			this.CancelButton.Enabled = true;
 			if (this.mMutualExclusive)
 				DeactivateButtons();
 		}
