@@ -223,7 +223,7 @@ namespace BRIVONOR.Lib.Gui
         {
             // The height adds up the title text, the title line and the item blocks, and the width
             // is the larger of the title and the name plus gap plus value width.
-            // SpaceBetweenTitleLineAndItems is not included here although painting uses it.
+            // SpaceBetweenTitleLineAndItems is added below a shown title, as painting does.
             Size size = new Size();
 
             using (Graphics grfx = CreateGraphics()) {
@@ -234,6 +234,7 @@ namespace BRIVONOR.Lib.Gui
                     if (mTitleLineWidth > 0) {
                         size.Height += mTitleLineWidth;
                     }
+                    size.Height += mSpaceBetweenTitleLineAndItems;
                 }
 
                 Size nameSize, valueSize;
