@@ -124,7 +124,7 @@ namespace BRIVONOR.Lib.Gui {
 			float displayWidth = ClientSize.Width / grfx.DpiX;
 			float displayHeight = ClientSize.Height / grfx.DpiY;
 			RectangleF source = new RectangleF(0, 0, imageWidth, imageHeight);
-			RectangleF dest = new RectangleF(0, 0, displayWidth, displayHeight);
+			RectangleF dest = new RectangleF(0, 0, displayWidth * grfx.DpiX, displayHeight * grfx.DpiY);
 			grfx.DrawImage(mImage, dest, source, GraphicsUnit.Inch);
 		}
 
@@ -138,15 +138,15 @@ namespace BRIVONOR.Lib.Gui {
 			float displayWidth = ClientSize.Width / grfx.DpiX;
 			float displayHeight = ClientSize.Height / grfx.DpiY;
 			RectangleF source = new RectangleF();
-			source.X = imageWidth > displayWidth ? imageWidth - displayWidth / 2.0f : 0;
-			source.Y = imageHeight > displayHeight ? imageHeight - displayHeight / 2.0f : 0;
+			source.X = imageWidth > displayWidth ? (imageWidth - displayWidth) / 2.0f : 0;
+			source.Y = imageHeight > displayHeight ? (imageHeight - displayHeight) / 2.0f : 0;
 			source.Width = imageWidth;
 			source.Height = imageHeight;
 			RectangleF dest = new RectangleF();
-			dest.X = (displayWidth - imageWidth) / 2.0f;
-			dest.Y = (displayHeight - imageHeight) / 2.0f;
-			dest.Width = source.Width;
-			dest.Height = source.Height;
+			dest.X = Math.Max(0f, (displayWidth - imageWidth) / 2.0f) * grfx.DpiX;
+			dest.Y = Math.Max(0f, (displayHeight - imageHeight) / 2.0f) * grfx.DpiY;
+			dest.Width = source.Width * grfx.DpiX;
+			dest.Height = source.Height * grfx.DpiY;
 			grfx.DrawImage(mImage, dest, source, GraphicsUnit.Inch);
 		}
 
