@@ -22,6 +22,8 @@ namespace BRIVONOR.Lib.Gui
 		private int mDistanceFromTop;
 		private Brush mFirstLineBrush;
 		private Brush mSecondLineBrush;	
+		private Brush mOwnFirstLineBrush;
+		private Brush mOwnSecondLineBrush;
 		private static PrivateFontCollection sPfc;
 		private static FontFamily sFontFamily;
 		private static Font sFont;
@@ -46,9 +48,9 @@ namespace BRIVONOR.Lib.Gui
 			sPfc.AddMemoryFont(data, (int)fontStream.Length);
 
 			fontStream.Close();
-			// The unmanaged buffer is freed straight after AddMemoryFont, so the font collection
-			// must not depend on it afterwards.
-			Marshal.FreeCoTaskMem(data);
+			// The unmanaged buffer must stay alive as long as the font collection uses it,
+			// so it is freed only when the process exits.
+			AppDomain.CurrentDomain.ProcessExit += delegate { Marshal.FreeCoTaskMem(data); };
 
 			sFontFamily = sPfc.Families[0];
 			// The size is fixed at 30 pixels, so it does not follow the system DPI setting.
@@ -66,8 +68,10 @@ namespace BRIVONOR.Lib.Gui
 			DistanceFromTop = 75;
 			ProductNameBoxHeight = 276;
 
-			mFirstLineBrush = new SolidBrush(BRIVONORColor.BRIVONORRed);
-			mSecondLineBrush = new SolidBrush(BRIVONORColor.Black);
+			mOwnFirstLineBrush = new SolidBrush(BRIVONORColor.BRIVONORRed);
+			mOwnSecondLineBrush = new SolidBrush(BRIVONORColor.Black);
+			mFirstLineBrush = mOwnFirstLineBrush;
+			mSecondLineBrush = mOwnSecondLineBrush;
 			Font = sFont;
 
 			// The setters call InvalidateLayout during construction, before the brushes exist.
@@ -90,10 +94,10 @@ namespace BRIVONOR.Lib.Gui
 		{
 			if( disposing )
 			{
-				// These brushes are disposed even if they were replaced through the properties;
-				// brushes passed in from outside are disposed here as well.
-				mFirstLineBrush.Dispose();
-				mSecondLineBrush.Dispose();
+				// Only the brushes created by this control are disposed;
+				// brushes passed in from outside stay with their owner.
+				mOwnFirstLineBrush.Dispose();
+				mOwnSecondLineBrush.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -239,7 +243,7 @@ namespace BRIVONOR.Lib.Gui
 		public override Size GetPreferredSize(Size proposedSize)
 		{
 			return new Size(Scale(FirstLineWidth + SecondLineWidth), 
-				Scale(ProductNameBoxRect.Height));
+				ProductNameBoxRect.Height);
 		}
 		#endregion
 		#region Protected Methods
