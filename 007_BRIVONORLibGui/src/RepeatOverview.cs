@@ -191,6 +191,7 @@ namespace BRIVONOR.Lib.Gui
             // Nothing to unsubscribe or repaint on an empty list.
             if (mMarkerRects.Count > 0) {
                 foreach (RepeatOverviewMarker marker in mMarkerRects) {
+                    if (marker == null) continue;
                     UnregisterMarkerEventHandler(marker);
                 }
                 Invalidate();
@@ -238,7 +239,7 @@ namespace BRIVONOR.Lib.Gui
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics grfx = e.Graphics;
-            if (mImage != null) {
+            if (mImage != null && mCachedImage != null) {
                 Rectangle srcRect = new Rectangle(0, 0, mImage.Width, mImage.Height);
                 Rectangle destRect = new Rectangle();
 
@@ -254,6 +255,7 @@ namespace BRIVONOR.Lib.Gui
 
                 double scale = ScalingFactor;
                 foreach (RepeatOverviewMarker marker in mMarkerRects) {
+                    if (marker == null) continue;
                     Rectangle rect = marker.Rect;
                     // Marker rectangles are in source image pixels; markers lying wholly outside
                     // the image are not drawn.
