@@ -75,6 +75,10 @@ namespace BRIVONOR.Lib.Gui {
 
 			if(sLanguageInstance != null) {
 				sLanguageInstance.LanguageChanged += Language_Changed;
+				Disposed += delegate {
+					if(sLanguageInstance != null)
+						sLanguageInstance.LanguageChanged -= Language_Changed;
+				};
 			}
 		}
 

@@ -115,6 +115,13 @@ namespace BRIVONOR.Lib.Gui
          if (DialogControl.LanguageInstance != null)
          {
             DialogControl.LanguageInstance.LanguageChanged += Language_Changed;
+            this.mControl.Disposed += delegate
+            {
+               if (DialogControl.LanguageInstance != null)
+               {
+                  DialogControl.LanguageInstance.LanguageChanged -= Language_Changed;
+               }
+            };
          }
 
          this.mControl.MouseDown += Control_MouseDown;
