@@ -24,8 +24,8 @@ namespace BRIVONOR.Lib.MachineIO
         /// </summary>
         private Timer m_resetTimer;
         /// <summary>
-        /// Starts out pointing at SetPulseWidth; Set and SetOnce call SetPulseWidth directly, so a
-        /// replacement passed to SetPulseWidthFunction is stored but not used by them.
+        /// Starts out pointing at SetPulseWidth; Set and SetOnce call it, so a replacement passed
+        /// to SetPulseWidthFunction takes over the pulse.
         /// </summary>
         private PulseWidthFunction m_pulseWidthFunction;
         private bool m_enable;
@@ -78,7 +78,7 @@ namespace BRIVONOR.Lib.MachineIO
                 // latest call instead of the first.
                 if (m_pulseWidth > 0)
                 {
-                    SetPulseWidth(m_pulseWidth);
+                    m_pulseWidthFunction(m_pulseWidth);
                 }
 
                 // Example: Set, Set, Set leaves the counter at 2, so Reset, Reset then brings it
@@ -123,7 +123,7 @@ namespace BRIVONOR.Lib.MachineIO
 
                 if (m_pulseWidth > 0)
                 {
-                    SetPulseWidth(m_pulseWidth);
+                    m_pulseWidthFunction(m_pulseWidth);
                 }
             }
         }
