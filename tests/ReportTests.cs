@@ -44,6 +44,12 @@ namespace BRIVONOR.Tests
             ReportEvent master = source.GetReducedEventSet()[2];
             Assert.True(master.IsMasterDefect);
             Assert.Equal(3, master.Defect.DuplicateCount);
+
+            // The markers of a range that no unreduced defect reaches are kept at the end.
+            ReportEvent[] firstEvents = source.GetUnreducedEventSet().Events.Take(3).ToArray();
+            ReportEvent[] merged = source.GetUnreducedEventSet().InsertRangeEvents(source.GetReducedEventSet().Events, firstEvents);
+            Assert.DoesNotContain(null, merged);
+            Assert.Equal(2, merged.Count(e => e.Type == ReportEventType.DefectiveRangeEnd));
         }
     }
 }

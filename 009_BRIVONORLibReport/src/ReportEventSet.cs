@@ -297,9 +297,8 @@ namespace BRIVONOR.Lib.Report
 			}
 
 			ReportEvent[] events;
-			// The array is sized for every unreduced event plus every marker found. Markers that
-			// are never placed leave null slots at the end; so do markers that are already in
-			// unreducedEvents, since non-defect events are copied unchanged.
+			// The array is sized for every unreduced event plus every marker found, and cut to
+			// the events placed.
 			int length = unreducedEvents.Length + importIndices.Count + exportIndices.Count;
 			// events or ImportExport markers present - create a new events array
 			if (length > 0)
@@ -372,6 +371,22 @@ namespace BRIVONOR.Lib.Report
 					events[j++] = evnt;
 				}
 			}
+			// markers beyond the last defect are appended in their original order
+			while (importIndices.Count > 0 || exportIndices.Count > 0)
+			{
+				if (exportIndices.Count == 0 || (importIndices.Count > 0 && importIndices[0] < exportIndices[0]))
+				{
+					events[j++] = reducedEvents[importIndices[0]];
+					importIndices.RemoveAt(0);
+				}
+				else
+				{
+					events[j++] = reducedEvents[exportIndices[0]];
+					exportIndices.RemoveAt(0);
+				}
+			}
+			if (j < events.Length)
+				Array.Resize(ref events, j);
 			return events;
 		}
 
