@@ -34,7 +34,7 @@ namespace BRIVONOR.Product.Lector.Business
         foreach (string entry in tmp)
             if (entry != null)
 
-            if (!string.IsNullOrWhiteSpace(entry))
+            if (!string.IsNullOrWhiteSpace(entry) && entry.IndexOf("=") >= 0)
 
             result.Add(entry.Substring(0, entry.IndexOf("=")) );
 
