@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using BRIVONOR.Lib.Report;
 using BRIVONOR.Lib.Export.Pdf;
 using BRIVONOR.Lib.Gui;
@@ -299,16 +300,16 @@ namespace PdfReporter
                         double from = double.NegativeInfinity;
                         if (range[0].Length > 0)
                         {
-                            // double.Parse uses the current culture, so the decimal separator
-                            // depends on the machine. A value that is too large throws
+                            // double.Parse uses the invariant culture, so the decimal separator
+                            // is always a dot. A value that is too large throws
                             // OverflowException, which this catch does not handle.
-                            from = double.Parse(range[0]);
+                            from = double.Parse(range[0], CultureInfo.InvariantCulture);
                         }
 
                         double to = double.PositiveInfinity;
                         if ((range.Length > 1) && (range[1].Length > 0))
                         {
-                            to = double.Parse(range[1]);
+                            to = double.Parse(range[1], CultureInfo.InvariantCulture);
                         }
 
                         sExcludeRanges.Add(new Range(from, to));
