@@ -326,7 +326,7 @@ namespace BRIVONOR.Smt.Client
             if (speedMode > 14)
             { return -1.0; }
 
-            return (state[index, HsiTag.ActualIntegrationTimeNanosec] << speedMode) * 1.0e-9;
+            return ((long)state[index, HsiTag.ActualIntegrationTimeNanosec] << speedMode) * 1.0e-9;
         }
 
         /// <summary>
