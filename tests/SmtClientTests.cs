@@ -33,6 +33,13 @@ namespace BRIVONOR.Tests
             // A grouped tag gets its group prefix.
             Assert.Equal(new ushort[] { 0x4D4B, 0, 0, 0, 0, 0x4B32, Cont | 0x343, 2, Short | 0x345, 300, 0 },
                 TagStream.BuildCommand(brightFieldCurrent, 1, 300));
+
+            // A setting file, as BuildCommandFile writes it, reads back with its tags.
+            string file = Path.Combine(Path.GetTempPath(), "tagstream-setting.mk");
+            File.WriteAllBytes(file, tags.BuildCommandFile(10)[0]);
+            TagStream setting = new TagStream(file);
+            Assert.Equal(1024, setting[0, HsiTag.LineLength]);
+            Assert.Equal(10, setting[0, HsiTag.BurnSetting]);
         }
 
         class Window : ISmtFeedback

@@ -127,7 +127,9 @@ namespace BRIVONOR.Smt.Client
                 b[i] = (ushort)(a[2 * i] + (a[2 * i + 1] << 8));
             }
             mData = new ushort[][] { b };
-            BuildDictionary();
+            // A setting file is a command, as BuildCommandFile writes it, so the command word
+            // 0x4B32 follows the header before the first tag.
+            BuildDictionary(Hsi.HeaderLength + 1);
         }
 
         /// <summary>
@@ -139,7 +141,7 @@ namespace BRIVONOR.Smt.Client
             // Only the outer array is cloned; the inner streams are shared with the caller, so
             // edits through this object show in the caller's arrays.
             mData = (ushort[][])data.Clone();
-            BuildDictionary();
+            BuildDictionary(Hsi.HeaderLength);
         }
 
         /// <summary>
@@ -687,7 +689,7 @@ namespace BRIVONOR.Smt.Client
         /// <summary>
         /// Build tag dictionary
         /// </summary>
-        private void BuildDictionary()
+        private void BuildDictionary(int firstTag)
         {
             mOffset = new Dictionary<HsiTag, int>[IcmCount];
             for (int icm = 0; icm < IcmCount; ++icm)
@@ -696,9 +698,9 @@ namespace BRIVONOR.Smt.Client
                 mOffset[icm] = new Dictionary<HsiTag,int>();
                 int group = 0;
                 int groupEnd = 0;
-                // Scanning starts at word 5 and stops before the last word, which is never read as
-                // a tag.
-                for (int i = 5; i < data.Length - 1; )
+                // Scanning starts at the first tag and stops before the last word, which is never
+                // read as a tag.
+                for (int i = firstTag; i < data.Length - 1; )
                 {
                     // A group covers its Cont word, length word and the length words after them;
                     // past that, tags are ungrouped.
