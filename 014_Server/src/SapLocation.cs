@@ -11,13 +11,13 @@ internal struct SapLocation
 	{
 		// Builds this native struct in place as a copy of source; both must point to valid 44-byte
 		// storage.
-		Module1.le(_this, source);
+		Module1.SapLocationCopy(_this, source);
 	}
 
 	[SpecialName]
 	public static unsafe void __dtor(SapLocation* _this)
 	{
 		// Pair with __ctor on the same storage exactly once.
-		Module1.lf(_this);
+		Module1.SapLocationDestroy(_this);
 	}
 }

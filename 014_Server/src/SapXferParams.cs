@@ -11,6 +11,6 @@ internal struct SapXferParams
 	{
 		// Releases native state held inside the 28-byte struct; call once per constructed
 		// instance.
-		Module1.ss(_this);
+		Module1.SapXferParamsDestroy(_this);
 	}
 }

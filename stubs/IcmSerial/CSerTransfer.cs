@@ -30,14 +30,14 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Loads the interface parameters; 1 on success.</summary>
-    public static int kt(CSerTransfer* t, int reload)
+    public static int SerTransferLoadParameters(CSerTransfer* t, int reload)
     {
         t->ParametersLoaded = reload;
         return 1;
     }
 
     /// <summary>Resets the interface module; 1 on success.</summary>
-    public static int kv(CSerTransfer* t)
+    public static int SerTransferReset(CSerTransfer* t)
     {
         t->ParametersLoaded = 0;
         return 1;

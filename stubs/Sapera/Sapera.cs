@@ -34,20 +34,20 @@ internal static unsafe partial class Module1
     const string Board = "X64-CL_Express_1";
 
     /// <summary>SapLocation copy constructor.</summary>
-    public static void le(SapLocation* location, SapLocation* source)
+    public static void SapLocationCopy(SapLocation* location, SapLocation* source)
     {
         Buffer.MemoryCopy(source, location, 44, 44);
     }
 
     /// <summary>SapLocation destructor.</summary>
-    public static void lf(SapLocation* location)
+    public static void SapLocationDestroy(SapLocation* location)
     {
         for (int i = 0; i < 44; i++)
             ((byte*)location)[i] = 0;
     }
 
     /// <summary>SapXferParams destructor.</summary>
-    public static void ss(SapXferParams* parameters)
+    public static void SapXferParamsDestroy(SapXferParams* parameters)
     {
     }
 

@@ -67,10 +67,10 @@ namespace BRIVONOR.Smt.Server
 		{ return sSerTrans == null ? 0 : Module1.SerTransferProgress(sSerTrans); }
 
 		unsafe public virtual bool	LoadSerialInterfacePar()
-		{return sSerTrans != null && Module1.kt(sSerTrans, 1) == 1; }
+		{return sSerTrans != null && Module1.SerTransferLoadParameters(sSerTrans, 1) == 1; }
 
 		unsafe public virtual bool	ResetSerialInterface()
-		{ return sSerTrans != null && Module1.kv(sSerTrans) == 1; }
+		{ return sSerTrans != null && Module1.SerTransferReset(sSerTrans) == 1; }
 		
 		public virtual string		Name	{ set { sName = value; } get { return sName; } }
 		public virtual bool			IsOK	{ get { return sOK; } }
