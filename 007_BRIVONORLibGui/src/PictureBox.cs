@@ -115,16 +115,14 @@ namespace BRIVONOR.Lib.Gui {
 		}
 
 		/// <summary>
-		/// Sizes are converted to inches using each side's DPI, so the whole image fills the client
-		/// area whatever its resolution.
+		/// The image is taken in inches at its own DPI and drawn over the whole client area in
+		/// pixels, whatever its resolution.
 		/// </summary>
 		private void PaintInSizeModeStretchImage(Graphics grfx) {
 			float imageWidth = mImage.Width / mImage.HorizontalResolution;
 			float imageHeight = mImage.Height / mImage.VerticalResolution;
-			float displayWidth = ClientSize.Width / grfx.DpiX;
-			float displayHeight = ClientSize.Height / grfx.DpiY;
 			RectangleF source = new RectangleF(0, 0, imageWidth, imageHeight);
-			RectangleF dest = new RectangleF(0, 0, displayWidth * grfx.DpiX, displayHeight * grfx.DpiY);
+			RectangleF dest = new RectangleF(0, 0, ClientSize.Width, ClientSize.Height);
 			grfx.DrawImage(mImage, dest, source, GraphicsUnit.Inch);
 		}
 

@@ -385,8 +385,7 @@ namespace BRIVONOR.Lib.Report
 					exportIndices.RemoveAt(0);
 				}
 			}
-			if (j < events.Length)
-				Array.Resize(ref events, j);
+			Array.Resize(ref events, j);
 			return events;
 		}
 
