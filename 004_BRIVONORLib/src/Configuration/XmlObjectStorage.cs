@@ -386,8 +386,10 @@ namespace BRIVONOR.Lib.Configuration
             {
                 Type type = a.GetType(name);
                 // The type must be assignable to the expected type, so an element name cannot
-                // bring in an unrelated type.
-                if (type != null && baseType.IsAssignableFrom(type))
+                // bring in an unrelated type. Where object is expected, that holds for every type,
+                // so only the text values SavePrimitive writes are taken there.
+                if (type != null && baseType.IsAssignableFrom(type) && (baseType != typeof(object) ||
+                    type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(DateTime)))
                     return type;
             }
             if (mThrowErrors)
