@@ -517,8 +517,8 @@ namespace BRIVONOR.ImageProcessing
 		}
 
 		/// <summary>
-		/// Maps the float range [0..scale] linearly onto [0..255]. Example: scale = 1000 maps 500
-		/// to about 128.
+		/// Multiplies each pixel by scale into [0..255], as MulConstant does for a byte source: the
+		/// float range [0..255/scale] maps linearly onto [0..255]. Example: scale = 2 maps 100 to 200.
 		/// </summary>
 		public static unsafe void ConvertToByte(BrivonorImage src, BrivonorImage dst, float scale)
 		{
