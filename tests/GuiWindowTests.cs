@@ -59,6 +59,12 @@ namespace BRIVONOR.Tests
                 Assert.Equal(300, dialog.Wide.Width);
                 Assert.Equal(40, dialog.Wide.Height);
                 Assert.Equal(new Size(400, 260), dialog.Rest.Size);
+
+                // Back at factor 1, a wrapped control without a font of its own has the dialog's.
+                dialog.ScaleFactor = 2;
+                Assert.Equal(2 * dialog.Font.Size, dialog.Fixed.Font.Size);
+                dialog.ScaleFactor = 1;
+                Assert.Equal(dialog.Font.Size, dialog.Fixed.Font.Size);
             }
         }
 
@@ -77,6 +83,9 @@ namespace BRIVONOR.Tests
                 Pump(form);
                 Assert.True(first.Visible);
                 Assert.False(second.Visible);
+                // The tab strip lies outside the client area and counts once.
+                Assert.Equal(tabs.Height - tabs.ClientSize.Height + first.GetPreferredSize(Size.Empty).Height,
+                    tabs.GetPreferredSize(Size.Empty).Height);
                 tabs.TabPages.Remove(first);
                 Assert.Same(second, tabs.ActiveTabPage);
                 tabs.TabPages.Remove(third);

@@ -473,14 +473,11 @@ namespace BRIVONOR.Lib.Gui
          }
 
          float factor = p.ScaleFactor;
-         // At factor 1 the stored font is applied unscaled. With no stored font the control keeps
-         // whatever font it has.
-         if (factor == 1.0f)
+         // At factor 1 the stored font is applied unscaled. With no stored font the parent's font
+         // is taken below at factor 1, so a font scaled earlier does not stay.
+         if (factor == 1.0f && this.mFont != null)
          {
-            if (this.mFont != null)
-            {
-               this.mControl.Font = this.mFont;
-            }
+            this.mControl.Font = this.mFont;
          }
          else
          {

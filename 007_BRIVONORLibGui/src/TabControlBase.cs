@@ -1873,8 +1873,8 @@ namespace BRIVONOR.Lib.Gui
             }
 
             scaledMargin.Width = Math.Max(scaledMargin.Width, maxTabSize.Width);
-            // The strip height is also part of GetNonClientArea, so it is counted twice here.
-            scaledMargin.Height += maxTabSize.Height;
+            // The strip height is part of GetNonClientArea, which is added below.
+            scaledMargin.Height = maxTabSize.Height;
 
             scaledMargin += GetNonClientArea().Size;
             return scaledMargin;
