@@ -38,10 +38,16 @@ namespace BRIVONOR.Tests
             string folder = CopyReports("report-listing-test");
             ReportDataSource source = ReportDataSource.Create(ReportDataSourceType.Xml, new TestDataSourceSettings());
             ReportDataSource.Create(ReportDataSourceType.Xml, new TestDataSourceSettings()).Dispose();
+            // A file that is no report, listed first, is left out.
+            File.WriteAllText(Path.Combine(folder, "aaa.xml"), "<Report>");
 
             Collection<ReportInfo> infos = source.GetReportInfos(folder, false);
             Assert.Single(infos);
             Assert.Equal(new[] { 1, 2 }, infos[0].Reels.Select(r => r.ReelNumber));
+            // With all reels open (reel 0) the range ends after the second reel, at 1500 m + 1300 m.
+            ReportDataSource all = ReportDataSource.Create(ReportDataSourceType.Xml, new TestDataSourceSettings());
+            all.OpenReport(infos[0], 0, ReportPositionOrigin.JobStart);
+            Assert.Equal(2800, all.EndDistance);
 
             Collection<ReportInfo> latest = null;
             AutoResetEvent changed = new AutoResetEvent(false);
@@ -100,7 +106,10 @@ namespace BRIVONOR.Tests
             ReportDataSource source = Open(Path.Combine(folder, "job001.xml"));
             int events = source.GetAllEvents().Length;
             ReportEvent structure = source.GetAllEvents().First(e => e.Defect != null && e.Defect.DefectType == ReportDefectType.Structure);
+            ReportEvent changed = null;
+            source.EventContentsChanged += (sender, e) => changed = e.ReportEvent;
             structure.State = ReportEventState.Inactive;
+            Assert.Same(structure, changed);
             source.GetAllEvents().First(e => e.Type == ReportEventType.ReelChange).Comment = "new core";
             // The hazing defect of job001.xml has no tolerance level.
             source.CommitReport();

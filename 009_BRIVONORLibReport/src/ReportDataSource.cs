@@ -310,11 +310,10 @@ namespace BRIVONOR.Lib.Report
                 if (ReelNumber == 0)
                 {
                     double totalLength = 0.0;
-                    // Only the first reel's length is used, even with all reels open.
+                    // With all reels open, the lengths of all reels add up.
                     foreach (ReportReel reel in this.Report.Reels)
                     {
-                        totalLength = reel.TotalLength;
-                        break;
+                        totalLength += reel.TotalLength;
                     }
                     return StartDistance + totalLength;
                 }
@@ -629,11 +628,15 @@ namespace BRIVONOR.Lib.Report
         }
 
         /// <summary>
-        /// Fires EventContentsChanged event.
+        /// Fires EventContentsChanged event, then rebuilds the set, as the change may move the event
+        /// in or out of the filtered set.
         /// </summary>
         public virtual void OnEventContentsChanged(ReportEvent evnt)
         {
             Modified = true;
+
+            if (!mSuspendNotification && EventContentsChanged != null)
+                EventContentsChanged(this, new ReportEventEventArgs(evnt));
 
             OnEventSetChanged();
         }

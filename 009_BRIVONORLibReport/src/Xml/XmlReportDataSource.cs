@@ -1170,8 +1170,11 @@ namespace BRIVONOR.Lib.Report.Xml
                     string[] reelReportPath = new string[1000]; // assume maximally 1000 reel reports in one repeat
                     // The first file seeds combinedReport before the loop so the path test above
                     // has a ReportPath to check. The same file is read again as the first loop
-                    // item, and that second read becomes the real start of the group.
-                    ReportInfo combinedReport = GetReportInfo(reportFiles[0].FullName);
+                    // item, and that second read becomes the real start of the group. A first file
+                    // that cannot be read seeds its path only; the loop then skips it.
+                    ReportInfo combinedReport;
+                    try { combinedReport = GetReportInfo(reportFiles[0].FullName); }
+                    catch { combinedReport = new ReportInfo(reportFiles[0].FullName); }
                     int reelCount = 0;
 
                     foreach (FileInfo reportFile in reportFiles)
