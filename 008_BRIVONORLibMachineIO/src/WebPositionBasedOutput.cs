@@ -302,7 +302,10 @@ namespace BRIVONOR.Lib.MachineIO
             rewinderSlowSignal.Position = webPosition;
             rewinderSlowSignal.SetOutput = setOutput;
 
-            m_SlowSignalList.Add(rewinderSlowSignal);
+            lock (m_lock)
+            {
+                m_SlowSignalList.Add(rewinderSlowSignal);
+            }
         }
 
         public void SetEncoderResolution(double encoderResolution)
@@ -852,16 +855,19 @@ namespace BRIVONOR.Lib.MachineIO
         }
 
         /// <summary>
-        /// This empties the lists without taking the lock. The stored slow outputs stay, but their
+        /// This empties the lists under the lock. The stored slow outputs stay, but their
         /// triggers are cleared, so they are no longer driven.
         /// </summary>
         public void RemoveAllOutputs()
         {
-            m_outputs.Clear();
-            m_SlowSignalList.Clear();
+            lock (m_lock)
+            {
+                m_outputs.Clear();
+                m_SlowSignalList.Clear();
 
-            m_SlowOutputReset.OutputTriggerFunction = null;
-            m_SlowOutputSet.OutputTriggerFunction = null;
+                m_SlowOutputReset.OutputTriggerFunction = null;
+                m_SlowOutputSet.OutputTriggerFunction = null;
+            }
         }
 
         public void SetBackwardRunningHysteresis(double backwardRunningHysteresis)
