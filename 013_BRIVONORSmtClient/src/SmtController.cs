@@ -1274,10 +1274,10 @@ namespace BRIVONOR.Smt.Client
             {
                 UseOcoAndPcos();
                 string log = @"c:\chkdsk-c.txt";
-                // "start /MIN" runs chkdsk in its own minimised window and sends its output to the
-                // log file. The timeout is int.MaxValue because a check can run for a long time.
-                // The file is then copied.
-                ExecuteCommand("cmd", "/c start \"SDT - Check Disk C:\" /MIN cmd /c \"chkdsk c: > " + log + '"',
+                // "start /MIN /WAIT" runs chkdsk in its own minimised window, sends its output to
+                // the log file and waits for it. The timeout is int.MaxValue because a check can
+                // run for a long time. The file is then copied.
+                ExecuteCommand("cmd", "/c start \"SDT - Check Disk C:\" /MIN /WAIT cmd /c \"chkdsk c: > " + log + '"',
                                int.MaxValue, false);
                 CopyFile(log);
             }
@@ -1293,7 +1293,7 @@ namespace BRIVONOR.Smt.Client
             {
                 UseOco();
                 string log = @"c:\chkdsk-d.txt";
-                ExecuteCommand("cmd", "/c start \"SDT - Check Disk D:\" /MIN cmd /c \"chkdsk d: > " + log + '"',
+                ExecuteCommand("cmd", "/c start \"SDT - Check Disk D:\" /MIN /WAIT cmd /c \"chkdsk d: > " + log + '"',
                                int.MaxValue, false);
                 CopyFile(log);
             }
