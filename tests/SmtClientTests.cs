@@ -138,5 +138,31 @@ namespace BRIVONOR.Tests
                 }
             });
         }
+
+        [Fact]
+        public void SettingDialogPutsBackAValueItCannotRead()
+        {
+            SystemInfo info = new SystemInfo(1);
+            info.IcmName[0] = "ICM1";
+            // Vertical resolution 50000 nm shows as 508 dpi.
+            info.SettingTags = new TagStream(new ushort[][] { new ushort[] { 0x706B, 0, 0, 0, 0,
+                Short | 0x232, 8, Short | 0x233, 2048, Short | 0x223, 4, Short | 0x319, 4096, Short | 0x244, 50000,
+                Short | 0x24a, 1000, Short | 0x23a, 0, Var | 0x29e, 5, 1, 2, 3, 1, 200, Var | 0x279, 2, 100, 0, 0 } });
+            using (DownloadSettingsForm form = new DownloadSettingsForm(info))
+            {
+                form.Show();
+                System.Windows.Forms.Application.DoEvents();
+                System.Windows.Forms.DataGridView grid = (System.Windows.Forms.DataGridView)form.Controls.Find("mDataGridView", true)[0];
+                foreach (string text in new[] { "0", "" })
+                {
+                    grid.CurrentCell = grid[0, 4];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = text;
+                    grid.EndEdit();
+                    Assert.Equal(508, Convert.ToInt32(grid[0, 4].Value));
+                    Assert.NotEqual("", grid.Rows[4].ErrorText);
+                }
+            }
+        }
     }
 }

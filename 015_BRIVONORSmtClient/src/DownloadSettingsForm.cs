@@ -122,7 +122,16 @@ namespace BRIVONOR.Smt.Client
             mDataGridView.Rows[e.RowIndex].ErrorText = "";
             mDownloadBtn.Enabled = true;
             this.CancelButton = mCancelBtn;
-            ReadCells();
+            // A cleared cell or a vertical resolution of 0 cannot be read; the row shows why, and
+            // FillCells puts the setting's value back.
+            try
+            {
+                ReadCells();
+            }
+            catch (Exception ex)
+            {
+                mDataGridView.Rows[e.RowIndex].ErrorText = ex.Message;
+            }
             FillCells();
         }
 
